@@ -1,0 +1,10 @@
+namespace Assets.Script.Tools
+{
+    /// <summary>
+    /// Reports whether a component is still in a transition.
+    /// </summary>
+    interface IBusy
+    {
+        bool Busy();
+    }
+}

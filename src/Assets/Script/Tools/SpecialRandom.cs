@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+
+namespace Assets.Script.Tools
+{
+    /// <summary>
+    /// Hands out values from m_Items without repeats until all are used, then cycles through
+    /// m_Garbage; the index history resets once both are used up.
+    /// </summary>
+    class SpecialRandom
+    {
+    private int m_Spec;
+            
+    private List<int> m_Items = new List<int>();
+    private List<int> m_Used = new List<int>();
+        private List<int> m_Garbage = new List<int>();
+            
+        private List<int> m_UsedGarbage = new List<int>();
+            
+    public void Add(int _Val)
+    {
+        m_Items.Add(_Val);
+        // New items reset the history and make the newest item the next preferred pick.
+        m_Spec = m_Items.Count - 1;
+        m_Used.Clear();
+    }
+            
+        /// <summary>
+        /// Moves the oldest item into the garbage pool and resets all history.
+        /// </summary>
+        public void IncGarbage()
+        {
+        	if(m_Items.Count == 0)
+            {
+              return; 
+            }
+       		m_Garbage.Add(m_Items[0]);
+            m_Items.RemoveAt(0);
+        		m_Used.Clear();
+            m_UsedGarbage.Clear();
+            m_Spec = m_Items.Count - 1;
+        }
+            
+        public void SetupRandom()
+        {
+        	// Unity's int Range excludes the maximum, so the last item is never chosen here.
+        	m_Spec = UnityEngine.Random.Range(0, m_Items.Count - 1);
+        }
+            
+    public int GetRandom()
+    {
+        if (m_Items.Count == 0 && m_Garbage.Count == 0)
+        {
+            // With nothing stored, 0 is returned as a value.
+            return 0;
+        }
+                
+        // The preferred index chosen by the last call is tried first.
+        int rez = m_Spec;
+                int garbage = 0;
+                
+        m_Spec = UnityEngine.Random.Range(0, m_Items.Count - 1);
+                
+        if (m_Used.Count >= m_Items.Count && m_UsedGarbage.Count >= m_Garbage.Count)
+        {
+            // After a full cycle the last used index is kept so the next pick does not repeat it
+            // right away.
+            int last = m_Used.Count > 0 ? m_Used[m_Used.Count-1] : -1;
+            m_Used.Clear();
+                    m_UsedGarbage.Clear();
+            if (last >= 0)
+            {
+                m_Used.Add(last);
+            }
+        }
+        if (m_Used.Count >= m_Items.Count)
+        {
+                		// get from garbage
+                		rez = UnityEngine.Random.Range(0, m_Garbage.Count - 1);
+                		if(m_UsedGarbage.Count >= m_Garbage.Count)
+                		{
+                			m_UsedGarbage.Clear();
+                		}
+                		// Walk forward, wrapping, to the first unused garbage index.
+                		while (m_UsedGarbage.Contains(rez))
+                		{
+                			rez++;
+                			if (rez >= m_Garbage.Count)
+                			{
+                				rez = 0;
+                			}
+                		}
+                		if(!m_UsedGarbage.Contains(rez))
+                		{
+                			m_UsedGarbage.Add(rez);
+                		}
+                		garbage = m_Garbage[rez];
+        }
+        else
+        {
+                		// Walk forward, wrapping, to the first unused item index.
+                		while (m_Used.Contains(rez))
+                        {
+                            rez++;
+                            if (rez >= m_Items.Count)
+                            {
+                                rez = 0;
+                            }
+                        }
+                		garbage = m_Items[rez];
+                        if(!m_Used.Contains(rez))
+                        {
+                        	m_Used.Add(rez);
+                        }
+        }
+        			return garbage;
+        }
+                
+        public void Clear()
+        {
+            m_Items.Clear();
+                    m_Garbage.Clear();
+            m_Used.Clear();
+                    m_UsedGarbage.Clear();
+        }
+                
+        /// <summary>
+        /// Forgets used picks so every value becomes available again; the newest item is preferred
+        /// next.
+        /// </summary>
+        public void ClearHistory()
+        {
+                m_Used.Clear();
+                    m_UsedGarbage.Clear();
+                    m_Spec = m_Items.Count - 1;
+        }
+    }
+}
