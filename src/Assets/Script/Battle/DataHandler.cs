@@ -584,7 +584,7 @@ namespace Assets.Script.Battle
             if (m_BadEventsRandom == null)
             {
                 m_BadEventsRandom = new SpecialRandom();
-                for (int i = 1; i < (int)BadEvents.BE_COUNT; i++)
+                for (int i = 1; i < (int)BadEvents.Count; i++)
                 {
                     m_BadEventsRandom.Add(i);
                 }
@@ -594,7 +594,7 @@ namespace Assets.Script.Battle
                 _Gem = Box;
             if (_Val == 0)
                 _Val = 10;
-            if (_Event == BadEvents.BE_NONE)
+            if (_Event == BadEvents.BE_RANDOM)
                 _Event = (BadEvents)m_BadEventsRandom.GetRandom();
             m_CurrBadEvent = _Event;
             m_CurrGem = _Gem;
@@ -927,7 +927,7 @@ namespace Assets.Script.Battle
             if (m_GoodEventsRandom == null)
             {
                 m_GoodEventsRandom = new SpecialRandom();
-                for (int i = 1; i < (int)GoodEvents.GE_COUNT; i++)
+                for (int i = 1; i < (int)GoodEvents.Count; i++)
                 {
                     m_GoodEventsRandom.Add(i);
                 }
@@ -937,7 +937,7 @@ namespace Assets.Script.Battle
                 _Gem = Box;
             if (_Val == 0)
                 _Val = 10;
-            if (_Event == GoodEvents.GE_NONE)
+            if (_Event == GoodEvents.GE_RANDOM)
                 _Event = (GoodEvents)m_GoodEventsRandom.GetRandom();
             // Ice and gem clearing events are redrawn until there is something to clear. The loop
             // would never end if every event in the pool had nothing to act on.

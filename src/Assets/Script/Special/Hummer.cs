@@ -13,7 +13,7 @@ namespace Assets.Script.Special
         public TextMesh CastCountOutput;
         public static Hummer m_This;
 
-        public override bool Cast(Battle _Field, Cell _Cell, DataHandler _Handler)
+        public override bool Cast(Elemental_Warlords.Battle.Battle _Field, Cell _Cell, DataHandler _Handler)
         {
             if (CastCount <= 0)
                 return false;

@@ -14,7 +14,7 @@ namespace Assets.Script.Special
         public TextMesh CastCountOutput;
         public static Lightning m_This;
 
-        public override bool Cast(Battle _Field, Cell _Cell, DataHandler _Handler)
+        public override bool Cast(Elemental_Warlords.Battle.Battle _Field, Cell _Cell, DataHandler _Handler)
         {
             if (CastCount <= 0)
                 return false;

@@ -18,7 +18,7 @@ namespace Assets.Script.Special
         public ParticleSystem FX;
         private List<ParticleSystem> m_FX = new List<ParticleSystem>();
 
-        public virtual bool Cast(Battle _Field, Cell _Cell, DataHandler _Handler)
+        public virtual bool Cast(Elemental_Warlords.Battle.Battle _Field, Cell _Cell, DataHandler _Handler)
         {
             return false;
         }
