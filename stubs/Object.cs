@@ -100,7 +100,7 @@ namespace UnityEngine
             foreach (Component c in _Source.m_Components)
             {
                 if (c is Transform) continue;
-                Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                Component copy = Create(c.GetType());
                 go.Attach(copy);
                 _Map[c] = copy;
             }
@@ -112,6 +112,14 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>A new component; one with no empty constructor is made without one, its fields left unset.</summary>
+        internal static Component Create(Type _Type)
+        {
+            return _Type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? (Component)Activator.CreateInstance(_Type, true)
+                : (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(_Type);
+        }
+
         private static void CopyFields(Object _From, Object _To, Dictionary<Object, Object> _Map)
         {
             for (Type t = _From.GetType(); t != typeof(Component) && t != null; t = t.BaseType)
@@ -119,7 +127,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
                     if (!engine && !f.IsPublic) continue;
                     f.SetValue(_To, MapValue(f.GetValue(_From), _Map));
                 }
@@ -149,6 +157,24 @@ namespace UnityEngine
                 return copy;
             }
             return _Value;
+        }
+    }
+
+    public static class Resources
+    {
+        /// <summary>The objects of that type, active or not: game objects or components.</summary>
+        public static Object[] FindObjectsOfTypeAll(Type _Type)
+        {
+            List<Object> found = new List<Object>();
+            foreach (GameObject go in GameObject.s_All.ToArray())
+            {
+                if (_Type.IsInstanceOfType(go)) found.Add(go);
+                foreach (Component c in go.m_Components)
+                {
+                    if (_Type.IsInstanceOfType(c)) found.Add(c);
+                }
+            }
+            return found.ToArray();
         }
     }
 
@@ -207,9 +233,9 @@ namespace UnityEngine
             return null;
         }
 
-        public T AddComponent<T>() where T : Component, new()
+        public T AddComponent<T>() where T : Component
         {
-            T c = new T();
+            T c = (T)Create(typeof(T));
             Attach(c);
             return c;
         }
@@ -230,7 +256,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
+        private bool m_Disabled;
+
+        public bool enabled { get { return !m_Disabled; } set { m_Disabled = !value; } }
     }
 
     public class MonoBehaviour : Behaviour
