@@ -13,6 +13,9 @@ public class Scene
     /// <summary>Short codes of the gem kinds, for the board on the screen.</summary>
     public static readonly Dictionary<string, string> GemCodes = new Dictionary<string, string>();
 
+    /// <summary>The gem kinds (the templates the board copies) by name.</summary>
+    public readonly Dictionary<string, Gem> Kinds = new Dictionary<string, Gem>();
+
     public Field Field;
     public DataHandler Handler;
     public Camera MainCamera;
@@ -188,6 +191,7 @@ public class Scene
         gem.GemColor = _Color;
         gem.DestroyFX = Fx(_Name + "FX", m_Prefabs, Vector3.zero, 2);
         GemCodes[_Name] = _Code;
+        Kinds[_Name] = gem;
         return gem;
     }
 
@@ -437,7 +441,7 @@ public class Scene
         GameObject mood = Obj("MoodBar", null, -9, 2.6f, 1);
         Handler.GuestTime = Add<GuestTimeBar>(mood);
         Handler.GuestTime.Scale = mood.transform;
-        Handler.GuestTime.Speed = 0.01f;
+        Handler.GuestTime.Speed = 0.004f;
         GameObject turns = Obj("TurnsBar", null, -13, 1, 1);
         Handler.GameTime = Add<StepBar>(turns);
         Handler.GameTime.Scale = turns.transform;

@@ -9,8 +9,11 @@ public static class Play
         return new Host(_Seed, _Prefs, _Bot, new StringWriter());
     }
 
-    /// <summary>From the main menu through a new game's comics and the lobby into the first day.</summary>
-    public static Host InGame(int _Seed = 1, string _Prefs = null, bool _Bot = false)
+    /// <summary>
+    /// From the main menu through a new game's comics and the lobby into the first day; unless
+    /// asked for, the tutorial pop-ups are switched off at the first one.
+    /// </summary>
+    public static Host InGame(int _Seed = 1, string _Prefs = null, bool _Bot = false, bool _Tutorials = false)
     {
         Host host = Start(_Seed, _Prefs, _Bot);
         host.Click("PlayNowButton");
@@ -19,6 +22,12 @@ public static class Play
         host.Settle();
         host.Click("Play");
         host.Settle();
+        if (!_Tutorials)
+        {
+            host.Click("NoShow");
+            host.Click("OkTutorial");
+            host.Settle();
+        }
         return host;
     }
 
