@@ -498,7 +498,9 @@ public class Scene
         Handler.Fog = Add<BezierMove>(Obj("Fog", null, 0, 0, 12));
 
         // Big ice over the board, with cracks to tap.
+        // The cracks are laid on a ring in the ice's x-z plane, which faces the camera.
         Handler.BigIce = Fade("BigIce", null, 0, 0, 15);
+        Handler.BigIce.transform.rotation = Quaternion.Euler(90, 0, 0);
         Handler.Cracks = new List<Crack>();
         for (int k = 0; k < 4; k++)
         {
