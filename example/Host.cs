@@ -277,8 +277,11 @@ public class Host
         {
             string text = o is TextMesh ? ((TextMesh)o).text : o is EasyFontTextMesh ? ((EasyFontTextMesh)o).Text : null;
             GameObject go = ((Component)o).gameObject;
-            if (string.IsNullOrEmpty(text) || string.IsNullOrWhiteSpace(text) || !Visible(go)) continue;
-            texts.Add(new KeyValuePair<Vector3, string>(Scene.MainCamera.WorldToScreenPoint(go.transform.position), go.name + ": " + text.Trim()));
+            // A look the scripts choose by shader (on or off, grey or colour) shows in brackets.
+            Renderer r = o as Renderer;
+            string look = r != null && r.sharedMaterial.shader != null ? "[" + r.sharedMaterial.shader.name + "]" : null;
+            if (string.IsNullOrWhiteSpace(text) && look == null || !Visible(go)) continue;
+            texts.Add(new KeyValuePair<Vector3, string>(Scene.MainCamera.WorldToScreenPoint(go.transform.position), go.name + ": " + (look ?? text.Trim())));
         }
         foreach (var t in texts.OrderByDescending(t => Math.Round(t.Key.y / 20)).ThenBy(t => t.Key.x))
         {

@@ -580,6 +580,11 @@ public class Scene
         item.NoBtn = Button("No", go.transform, at.x - 1.5f, at.y, at.z + 0.6f).transform;
         item.YesBtn.name = name + "Yes";
         item.NoBtn.name = name + "No";
+        // The buy cover is closed until the item is selected.
+        item.BuyBG.renderer.sharedMaterial.color = new Color(1, 1, 1, 0);
+        item.BuyBG.gameObject.SetActive(false);
+        item.YesBtn.gameObject.SetActive(false);
+        item.NoBtn.gameObject.SetActive(false);
         GameObject coolider = new GameObject("Coolider");
         coolider.transform.parent = go.transform;
         coolider.transform.position = new Vector3(at.x, at.y, at.z + 0.2f);

@@ -4,9 +4,9 @@ using Assets.Script.Battle;
 /// <summary>Builds the example's scene for a test and plays commands on it as a player.</summary>
 public static class Play
 {
-    public static Host Start(int _Seed = 1, string _Prefs = null, bool _Bot = false)
+    public static Host Start(int _Seed = 1, string _Prefs = null, bool _Bot = false, TextWriter _Out = null)
     {
-        return new Host(_Seed, _Prefs, _Bot, new StringWriter());
+        return new Host(_Seed, _Prefs, _Bot, _Out ?? new StringWriter());
     }
 
     /// <summary>
@@ -29,6 +29,35 @@ public static class Play
             host.Settle();
         }
         return host;
+    }
+
+    /// <summary>Plays one of the moves the board offers, as a player who sees it.</summary>
+    public static void Move(Host _Host)
+    {
+        Elemental_Warlords.Battle.Battle.PossibleMove m = _Host.GemAt(0, 0).Field.m_PossibleMoves[0];
+        _Host.ClickGem(m.m_Cell.i, m.m_Cell.j);
+        _Host.ClickGem(m.m_ToI, m.m_ToJ);
+        _Host.Settle();
+    }
+
+    /// <summary>Plays the day's last turns, then the cocktails the flasks still hold, up to the result.</summary>
+    public static void EndDay(Host _Host)
+    {
+        _Host.Scene.Handler.GameTime.Size = 0.02f;
+        for (int k = 0; k < 50 && Game.State == GameState.GS_IN_GAME; k++)
+        {
+            if (_Host.Scene.Handler.GameTime.Size > 0)
+            {
+                Move(_Host);
+                continue;
+            }
+            foreach (Assets.Script.Special.Request r in _Host.Scene.Handler.Requests)
+            {
+                _Host.ClickAt(r.transform.position);
+            }
+            _Host.Settle();
+        }
+        _Host.Frames(100);
     }
 
     public static string Run(Host _Host, params string[] _Commands)

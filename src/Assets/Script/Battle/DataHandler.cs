@@ -1636,6 +1636,7 @@ namespace Assets.Script.Battle
             m_CurrentMusic.volume = 0.6f;
             m_CurrentMusic.Play();
             m_Solo = PipleMusicSolo[0];
+            m_Solo.Play();
             m_Solo.GetComponent<SoundFade>().InstantSwitch(false);
             GuestTime.Size = 0f;
         }
