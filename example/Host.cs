@@ -278,8 +278,16 @@ public class Host
             string text = o is TextMesh ? ((TextMesh)o).text : o is EasyFontTextMesh ? ((EasyFontTextMesh)o).Text : null;
             GameObject go = ((Component)o).gameObject;
             // A look the scripts choose by shader (on or off, grey or colour) shows in brackets.
+            // A tagged object with no text shows its mesh (and texture): a locked achievement, the
+            // ice bucket's level.
             Renderer r = o as Renderer;
             string look = r != null && r.sharedMaterial.shader != null ? "[" + r.sharedMaterial.shader.name + "]" : null;
+            MeshFilter mesh = o as MeshFilter;
+            if (mesh != null && go.tag != "Untagged" && go.GetComponent<TextMesh>() == null && go.GetComponent<EasyFontTextMesh>() == null)
+            {
+                Texture tex = go.GetComponent<Renderer>().sharedMaterial.mainTexture;
+                look = "[" + mesh.sharedMesh.name + (tex != null ? " " + tex.name : "") + "]";
+            }
             if (string.IsNullOrWhiteSpace(text) && look == null || !Visible(go)) continue;
             texts.Add(new KeyValuePair<Vector3, string>(Scene.MainCamera.WorldToScreenPoint(go.transform.position), go.name + ": " + (look ?? text.Trim())));
         }

@@ -324,6 +324,10 @@ public class Scene
         Button("Next", comics, x - 6, -7, 21);
         Button("Skip", comics, x + 6, -7, 21);
         Handler.MainFade = Fade("MainFade", MainCamera.transform, x, 0, 30);
+
+        // Light rays over the title sway on their own.
+        Add<LightRay>(Obj("LightRay1", null, x - 3, 6, 6)).StartFrom = -10;
+        Add<LightRay>(Obj("LightRay2", null, x + 3, 6, 6)).StartFrom = 10;
     }
 
     // ---- the game screen -----------------------------------------------------------------
@@ -537,10 +541,10 @@ public class Scene
 
     private static readonly UpgradeType[] s_Upgrades =
     {
-        UpgradeType.UT_DAYLY_INC_HARVEST, UpgradeType.UT_DAYLY_INC_STEPS, UpgradeType.UT_DAYLY_INC_FUN,
+        UpgradeType.UT_INC_STEPS, UpgradeType.UT_DAYLY_INC_HARVEST, UpgradeType.UT_DAYLY_INC_STEPS, UpgradeType.UT_DAYLY_INC_FUN,
         UpgradeType.UT_DAYLY_AD, UpgradeType.UT_DAYLY_MAFIA, UpgradeType.UT_BUY_HUMMER, UpgradeType.UT_BUY_BOMB,
         UpgradeType.UT_BUY_LIGHTNING, UpgradeType.UT_INC_SECURITY, UpgradeType.UT_INC_RELATIONSHIPS,
-        UpgradeType.UT_INC_DRINC, UpgradeType.UT_DEC_ICE, UpgradeType.UT_INC_STEPS, UpgradeType.UT_INC_VOLUME,
+        UpgradeType.UT_INC_DRINC, UpgradeType.UT_DEC_ICE, UpgradeType.UT_INC_VOLUME,
         UpgradeType.UT_INC_CHARISMA, UpgradeType.UT_INC_COCTAIL_COST, UpgradeType.UT_INC_COCTAIL_EFFECT
     };
 
@@ -601,6 +605,9 @@ public class Scene
         Button("SkipDay", null, x - 3, -7, 5);
         Button("BackToMainMenu", null, x - 7, 7, 5);
         Handler.NewMission = Fade("NewMission", null, x - 6, -3.5f, 5);
+        ColorSwitch neon = Add<ColorSwitch>(Obj("Neon", null, x, 7, 5));
+        neon.m_Gradient = new Gradient();
+        neon.m_Gradient.colorKeys = new[] { new GradientColorKey(new Color(0.2f, 0, 0.2f), 0), new GradientColorKey(Color.magenta, 1) };
 
         Handler.DayLable = Text("DayLable", null, x - 4, 6, 5);
         Handler.TotalLable = Text("TotalLable", null, x - 4, 5, 5);
@@ -648,6 +655,7 @@ public class Scene
         dockButton.On = new Shader { name = "On" };
         dockButton.Off = new Shader { name = "Off" };
         ufo.DockButton = dockButton;
+        Add<Rotation>(Obj("Propeller", ship.transform, x, 1, 5.3f)).Speed = 6;
         GameObject beacon = Obj("Beacon", ship.transform, x, 1.5f, 5.5f);
         Add<AlphaSwitch>(beacon).RiseEffect = false;
         ufo.Light = Add<Blink>(beacon);

@@ -28,7 +28,7 @@ public class BoardTests
         Host host = Play.InGame();
         Board.Paint(host, Board.Plain().With(8, 0, 'V').With(8, 1, 'V').With(8, 3, 'V').With(7, 2, 'V'));
 
-        Play.Run(host, "swap 7 2 8 2", "settle");
+        Play.Run(host, "swap 7 2 8 2");
 
         Assert.Equal("2", host.Scene.Handler.Red.text);
         Assert.Equal(1f, host.Scene.Handler.GameTime.Size, 3);

@@ -53,7 +53,7 @@ public class DayTests
         Play.Run(host, "click PlayNowButton", "click NewGame", "click Skip", "settle");
         // Two purchases spend the 400$ the game starts with.
         Play.Run(host, "click DAYLY_INC_HARVESTBack", "click DAYLY_INC_HARVESTYes", "settle", "click DAYLY_INC_STEPSBack", "click DAYLY_INC_STEPSYes", "settle");
-        Assert.Equal("Balance: 0$", host.Scene.Handler.TotalLable.text);
+        Assert.Equal("Balance:0$", host.Scene.Handler.TotalLable.text);
         Play.Run(host, "click Play", "settle", "click NoShow", "click OkTutorial", "settle");
         Play.EndDay(host);
 

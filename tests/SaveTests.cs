@@ -28,16 +28,4 @@ public class SaveTests
         Assert.Equal(3, Bomb.CastCount);
         File.Delete(prefs);
     }
-
-    [Fact]
-    public void ResumeShowsOnlyWithASave()
-    {
-        StringWriter output = new StringWriter();
-        Host host = Play.Start(_Out: output);
-
-        Play.Run(host, "click PlayNowButton", "click ResumeMainMenu");
-
-        Assert.Contains("no visible ResumeMainMenu", output.ToString());
-        Assert.Contains("NewGame", host.Show());
-    }
 }

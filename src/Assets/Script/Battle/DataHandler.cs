@@ -322,7 +322,7 @@ namespace Assets.Script.Battle
                 AchivControl.UnlockAchivement("Shopaholic");
             }
             m_Score -= _Price;
-            TotalLable.text = "Balance: " + m_Score.ToString("+ #;- #;0;") + "$";
+            TotalLable.text = Localisation.Local("Balance:") + m_Score.ToString("+ #;- #;0;") + "$";
 
             UpdateUpgrades();
         }

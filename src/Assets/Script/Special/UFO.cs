@@ -228,9 +228,8 @@ namespace Assets.Script.Special
 					AchivControl.Statistic.FirstFly = true;
 					AchivControl.UnlockAchivement("First Fly");
 				}
-				// Only a count of 13 or more passes this test, so with 12 components this branch
-				// is never reached through GetRepair.
-				if (m_CurrentRepair > 12) {
+				// The flight after the eleventh part ends the game (see UpdateAnimation).
+				if (m_CurrentRepair >= 11) {
 					AchivControl.Statistic.EndGame = true;
 					AchivControl.UnlockAchivement("Bye Bye");
 				}
@@ -811,7 +810,7 @@ namespace Assets.Script.Special
 				case 10:
 	
 					Condition1.Text = Localisation.Local("Q11-1");
-					Condition2.Text = Localisation.Local("Q11-2").Replace("@", Math.Max(0, 20 - m_Conditions.CocktailsP0).ToString());
+					Condition2.Text = Localisation.Local("Q11-2").Replace("@", Math.Max(0, 5 - m_Conditions.CocktailsP0).ToString());
 					Condition3.Text = Localisation.Local("Q11-3").Replace("@", Math.Max(0, 5 - m_Conditions.BucketUsed).ToString());
 
 					Cross1.renderer.enabled = m_Conditions.Score >= 9000;
