@@ -324,7 +324,7 @@ public class Host
                 Settle();
                 break;
             case "click":
-                Click(a[1]);
+                Click(line.Substring(a[0].Length).Trim());
                 break;
             case "gem":
                 ClickGem(int.Parse(a[1]), int.Parse(a[2]));
@@ -334,7 +334,7 @@ public class Host
                 ClickGem(int.Parse(a[3]), int.Parse(a[4]));
                 break;
             case "drag":
-                Drag(a[1], float.Parse(a[2], CultureInfo.InvariantCulture));
+                Drag(string.Join(" ", a, 1, a.Length - 2), float.Parse(a[a.Length - 1], CultureInfo.InvariantCulture));
                 break;
             case "key":
                 Input.SetKey(KeyCode.Escape, true);

@@ -128,7 +128,12 @@ public class Scene
 
     private AlphaSwitch Fade(string _Name, Transform _Parent, float _X, float _Y, float _Z)
     {
-        return Add<AlphaSwitch>(Obj(_Name, _Parent, _X, _Y, _Z));
+        return Fade(_Name, _Parent, new Vector3(_X, _Y, _Z));
+    }
+
+    private AlphaSwitch Fade(string _Name, Transform _Parent, Vector3 _Pos)
+    {
+        return Add<AlphaSwitch>(Obj(_Name, _Parent, _Pos));
     }
 
     private static Texture2D Tex(string _Name)
@@ -648,7 +653,8 @@ public class Scene
         ufo.UfoStart = Add<SoundFade>(Sound("UfoStart", ship.transform).gameObject);
         ufo.UfoFly = Add<SoundFade>(Sound("UfoFly", ship.transform).gameObject);
         ufo.UfoProblem = Add<SoundFade>(Sound("UfoProblem", ship.transform).gameObject);
-        ufo.WinImage = Fade("WinImage", null, x, 0, 20);
+        // The win image covers the screen wherever the last flight leaves the camera.
+        ufo.WinImage = Fade("WinImage", MainCamera.transform, MainCamera.transform.position + new Vector3(0, 0, -10));
         ufo.WinImage.tag = "GameOver";
         Box(ufo.WinImage.gameObject, 16, 12).enabled = false;
         OnOffAudio dockButton = m_DockButton;

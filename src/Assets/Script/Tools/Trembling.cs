@@ -88,6 +88,7 @@ namespace Assets.Script.Tools
 	    private void Init()
 	    {
 				m_OrigRot = transform.rotation;
+				m_Init = true;
 				m_Latency.Set(Latency);
 				m_TimeOut.Set(0);
 				m_ActivTime.Set(ActivTime);
