@@ -26,9 +26,9 @@ public class Host
         {
             UnityEngine.Object.Destroy(o);
         }
+        ReloadStatics();
         UnityEngine.Random.seed = _Seed;
         PlayerPrefs.FilePath = _Prefs;
-        Game.State = GameState.GS_IN_MAIN_MENU;
         Application.quitting += () => Quit = true;
         Scene = new Scene(_Bot);
         // The board must exist when the day starts: the other scripts start first, then Field,
@@ -44,6 +44,35 @@ public class Host
         }
         // The opening animations of the main menu play before the player acts.
         Frames(60);
+    }
+
+    private static Dictionary<FieldInfo, object> s_FreshStatics;
+
+    /// <summary>
+    /// Sets the scripts' static fields back to how a fresh run starts them, as the engine reloads
+    /// its domain before each play: a second scene in the same process starts like the first.
+    /// </summary>
+    private static void ReloadStatics()
+    {
+        IEnumerable<FieldInfo> fields = typeof(DataHandler).Assembly.GetTypes()
+            .Where(t => !t.IsGenericTypeDefinition)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly);
+        if (s_FreshStatics == null)
+        {
+            s_FreshStatics = fields.ToDictionary(f => f, f => Fresh(f.GetValue(null)));
+            return;
+        }
+        foreach (KeyValuePair<FieldInfo, object> field in s_FreshStatics)
+        {
+            field.Key.SetValue(null, Fresh(field.Value));
+        }
+    }
+
+    /// <summary>A collection is copied, so the kept fresh one stays as it was.</summary>
+    private static object Fresh(object _Value)
+    {
+        return _Value is System.Collections.ICollection && _Value.GetType().IsGenericType ? Activator.CreateInstance(_Value.GetType(), _Value) : _Value;
     }
 
     public static void Main(string[] _Args)
@@ -91,7 +120,7 @@ public class Host
                 }
                 catch (TargetInvocationException e)
                 {
-                    throw e.InnerException;
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 }
                 return;
             }

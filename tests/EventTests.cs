@@ -9,9 +9,9 @@ using Xunit;
 // event has its effect on the bar and the board.
 public class EventTests
 {
-    private static Host Raise(BadEvents _Bad, GoodEvents _Good)
+    private static Host Raise(BadEvents _Bad, GoodEvents _Good, int _Seed = 1)
     {
-        Host host = Play.InGame();
+        Host host = Play.InGame(_Seed);
         Guest guest = host.Scene.Handler.Guest.CurrGuest;
         guest.BadEvent = _Bad;
         guest.GoodEvent = _Good;
@@ -147,6 +147,15 @@ public class EventTests
 
         int[] flasks = Flasks(host);
         Assert.Single(flasks, 0);
+    }
+
+    [Fact]
+    public void DropColorOnAKindWithNoFlaskAsTheFirstEvent()
+    {
+        // With this seed the drop falls on the drinks, which have no flask, before any other event.
+        Host host = Raise(BadEvents.BE_DROP_COLOR, GoodEvents.GE_RANDOM, 2);
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Flasks(host));
+        Assert.Equal(GameState.GS_IN_GAME, Game.State);
     }
 
     [Fact]

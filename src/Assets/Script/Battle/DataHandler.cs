@@ -643,6 +643,10 @@ namespace Assets.Script.Battle
                         case "Licu":
                             SendFx(Pink.transform.position, false);
                             break;
+                        default:
+                            // A kind with no flask still sends the effect that the drop is shown at.
+                            SendFx(transform.position, false);
+                            break;
                     }
 
                     break;
