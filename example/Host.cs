@@ -385,9 +385,9 @@ public class Host
     public void ClickGem(int _I, int _J)
     {
         Gem g = GemAt(_I, _J);
-        if (g == null)
+        if (g == null || !Visible(g.gameObject))
         {
-            m_Out.WriteLine("no gem at " + _I + " " + _J);
+            m_Out.WriteLine("no visible gem at " + _I + " " + _J);
             return;
         }
         ClickAt(g.transform.position);
