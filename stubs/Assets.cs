@@ -83,7 +83,6 @@ namespace UnityEngine
         public float volume = 1;
         public float pitch = 1;
         public bool mute;
-        public bool loop;
         private bool m_Playing;
         private float m_Start;
         private float m_Time;
@@ -92,7 +91,7 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return m_Playing && (loop || clip == null || Elapsed < clip.length); }
+            get { return m_Playing && (clip == null || Elapsed < clip.length); }
         }
 
         public float time
@@ -100,7 +99,7 @@ namespace UnityEngine
             get
             {
                 float t = Elapsed;
-                if (clip != null && clip.length > 0) t = loop ? t % clip.length : System.Math.Min(t, clip.length);
+                if (clip != null) t = System.Math.Min(t, clip.length);
                 return t;
             }
             set
@@ -128,8 +127,7 @@ namespace UnityEngine
     {
         public Color startColor = Color.white;
         public float startLifetime = 1;
-        public float duration = 1;
-        public bool loop;
+        private const float duration = 1;
         private bool m_Playing;
         private float m_Start = -1000;
 
@@ -138,7 +136,7 @@ namespace UnityEngine
 
         public bool IsAlive()
         {
-            return m_Playing && (loop || Time.time - m_Start < duration + startLifetime);
+            return m_Playing && Time.time - m_Start < duration + startLifetime;
         }
 
         public void Play() { Play(true); }

@@ -317,18 +317,12 @@ namespace UnityEngine
             set { localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 TransformPoint(Vector3 _Local)
+        internal Vector3 TransformPoint(Vector3 _Local)
         {
             return position + rotation * Vector3.Scale(lossyScale, _Local);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 _World)
+        internal Vector3 InverseTransformPoint(Vector3 _World)
         {
             Vector3 v = Quaternion.Inverse(rotation) * (_World - position);
             Vector3 s = lossyScale;

@@ -64,7 +64,6 @@ namespace UnityEngine
     {
         public Transform transform { get { return collider == null ? null : collider.transform; } }
         public Collider collider { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     /// <summary>An orthographic view of the camera's place, looking along its forward axis.</summary>
@@ -151,7 +150,6 @@ namespace UnityEngine
                 {
                     best = near;
                     _Hit.collider = c;
-                    _Hit.distance = near;
                 }
             }
             return _Hit.collider != null;
@@ -192,7 +190,6 @@ namespace UnityEngine
 
         public static bool HasKey(string _Key) { return s_Values.ContainsKey(_Key); }
         public static void DeleteKey(string _Key) { s_Values.Remove(_Key); Save(); }
-        public static void DeleteAll() { s_Values.Clear(); Save(); }
         public static void SetInt(string _Key, int _Value) { s_Values[_Key] = _Value.ToString(); Save(); }
         public static void SetString(string _Key, string _Value) { s_Values[_Key] = _Value; Save(); }
 
@@ -210,8 +207,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool Enabled = false;
-        public static void Log(object _Message) { if (Enabled) Console.WriteLine(_Message); }
+        /// <summary>To standard error, apart from the screen the host prints.</summary>
+        public static void Log(object _Message) { Console.Error.WriteLine(_Message); }
     }
 
     public static class Application

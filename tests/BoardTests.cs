@@ -132,7 +132,7 @@ public class BoardTests
         UnityEngine.Transform arrow = host.Scene.Field.Arrow;
         Assert.True(arrow.localScale.x > 0.4f);
         Assert.Contains(host.GemAt(0, 0).Field.m_PossibleMoves, m =>
-            UnityEngine.Vector3.Distance((m.m_Cell.transform.position + host.GemAt(m.m_ToI, m.m_ToJ).transform.position) / 2, arrow.position - new UnityEngine.Vector3(0, 0, 9)) < 0.01f);
+            ((m.m_Cell.transform.position + host.GemAt(m.m_ToI, m.m_ToJ).transform.position) / 2 - arrow.position + new UnityEngine.Vector3(0, 0, 9)).magnitude < 0.01f);
     }
 
     [Fact]
