@@ -166,33 +166,27 @@ namespace UnityEngine
         public Color Evaluate(float _Time)
         {
             Color c = Color.white;
-            for (int k = 0; k < colorKeys.Length; k++)
+            float part;
+            if (colorKeys.Length > 0)
             {
-                if (k == 0 || _Time >= colorKeys[k].time)
-                {
-                    c = colorKeys[k].color;
-                    if (k + 1 < colorKeys.Length && _Time > colorKeys[k].time)
-                    {
-                        float span = colorKeys[k + 1].time - colorKeys[k].time;
-                        c = Color.Lerp(c, colorKeys[k + 1].color, span > 0 ? (_Time - colorKeys[k].time) / span : 1);
-                    }
-                }
+                int k = Segment(Array.ConvertAll(colorKeys, p => p.time), _Time, out part);
+                c = Color.Lerp(colorKeys[k].color, colorKeys[Math.Min(k + 1, colorKeys.Length - 1)].color, part);
             }
-            float a = 1;
-            for (int k = 0; k < alphaKeys.Length; k++)
+            if (alphaKeys.Length > 0)
             {
-                if (k == 0 || _Time >= alphaKeys[k].time)
-                {
-                    a = alphaKeys[k].alpha;
-                    if (k + 1 < alphaKeys.Length && _Time > alphaKeys[k].time)
-                    {
-                        float span = alphaKeys[k + 1].time - alphaKeys[k].time;
-                        a = Mathf.Lerp(a, alphaKeys[k + 1].alpha, span > 0 ? (_Time - alphaKeys[k].time) / span : 1);
-                    }
-                }
+                int k = Segment(Array.ConvertAll(alphaKeys, p => p.time), _Time, out part);
+                c.a = Mathf.Lerp(alphaKeys[k].alpha, alphaKeys[Math.Min(k + 1, alphaKeys.Length - 1)].alpha, part);
             }
-            c.a = a;
             return c;
+        }
+
+        /// <summary>The last key at or before the time, and how far the time is on to the next key.</summary>
+        private static int Segment(float[] _Times, float _Time, out float _Part)
+        {
+            int k = 0;
+            while (k + 1 < _Times.Length && _Time >= _Times[k + 1]) k++;
+            _Part = k + 1 < _Times.Length && _Time > _Times[k] ? (_Time - _Times[k]) / (_Times[k + 1] - _Times[k]) : 0;
+            return k;
         }
     }
 
