@@ -65,6 +65,19 @@ public class BoardTests
     }
 
     [Fact]
+    public void DrinksCheerTheGuestAndCoinsPay()
+    {
+        Host host = Play.InGame();
+        float mood = host.Scene.Handler.GuestTime.Size;
+
+        Board.Paint(host, Board.Plain().With(6, 0, 'D').With(6, 1, 'D').With(6, 2, 'D').With(0, 0, '$').With(0, 1, '$').With(0, 2, '$'));
+        host.Frames(20);
+
+        Assert.InRange(host.Scene.Handler.GuestTime.Size - mood, 1 / 75f - 0.002f, 1 / 75f);
+        Assert.Equal("1 5 0", host.Scene.Handler.Score.text.Trim());
+    }
+
+    [Fact]
     public void RunInAColumnClearsToo()
     {
         Host host = Play.InGame();
