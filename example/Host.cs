@@ -330,6 +330,13 @@ public class Host
                 Scene.Handler.GameTime.Size, (int)Math.Round(Scene.Handler.GameTime.Size * Scene.Handler.StepsCount), Scene.Handler.GuestTime.Size));
             w.WriteLine("board:");
             w.Write(Board());
+            Transform arrow = Scene.Field.Arrow;
+            if (arrow.localScale.x > 0)
+            {
+                // The hint arrow sits halfway between the two gems of a move.
+                IEnumerable<Gem> near = BoardGems().Where(g => Mathf.Abs(g.transform.position.x - arrow.position.x) < 0.6f && Mathf.Abs(g.transform.position.y - arrow.position.y) < 0.6f);
+                w.WriteLine("  hint arrow between " + string.Join(" and ", near.Select(g => g.i + " " + g.j)));
+            }
             w.WriteLine("  " + string.Join("  ", Scene.GemCodes.Select(p => p.Value + "=" + p.Key)) + "  *=locked");
         }
         return w.ToString();
