@@ -144,7 +144,7 @@ public class Scene
     private AchivmentPopup Popup(string _Name)
     {
         GameObject go = Obj(_Name, MainCamera.transform, Vector3.zero);
-        go.transform.localPosition = new Vector3(0, 6, 5);
+        go.transform.localPosition = new Vector3(0, 7, 5);
         go.transform.localRotation = Quaternion.identity;
         Add<BezierMoveLocal>(go);
         AchivmentPopup popup = Add<AchivmentPopup>(go);
@@ -636,7 +636,9 @@ public class Scene
         Button("GameOver", Handler.GameOverScreen.transform, x, 0, 30.5f);
 
         Handler.Popup = Popup("MissionPopup");
+        // The dock button takes its on and off look from the ship alone, not from the sound setting.
         m_DockButton = dock.AddComponent<OnOffAudio>();
+        m_DockButton.enabled = false;
     }
 
     // ---- the dock: the ship and its parts ------------------------------------------------
