@@ -14,8 +14,7 @@ public class AchievementTests
     [Fact]
     public void UnlocksPopUpOneAtATimeAndAreRemembered()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host host = Play.Start(_Prefs: prefs);
         string screen = Play.Run(host, "click Achievements", "settle", "click First Buy");
         Assert.Contains("First Buy: [LockIcon]", screen);
@@ -45,8 +44,7 @@ public class AchievementTests
     [Fact]
     public void SavedCountersUnlockAtTheirThresholds()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host host = Play.Start(_Prefs: prefs);
         Statistic s = host.Scene.Handler.AchivControl.Statistic;
         s.BottlesCollect = 999999;

@@ -47,8 +47,7 @@ public class DayTests
     [Fact]
     public void NegativeBalanceEndsTheGame()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host host = Play.Start(_Prefs: prefs);
         Play.Run(host, "click PlayNowButton", "click NewGame", "click Skip", "settle");
         // Two purchases spend the 400$ the game starts with.

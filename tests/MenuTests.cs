@@ -17,8 +17,7 @@ public class MenuTests
         Assert.Contains("NewGame: NewGame", screen);
         Assert.DoesNotContain("PlayNowButton: PlayNowButton", screen);
 
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Play.InGame(_Prefs: prefs);
         host = Play.Start(_Prefs: prefs);
         Assert.Contains("ResumeMainMenu: ResumeMainMenu", Play.Run(host, "click PlayNowButton"));

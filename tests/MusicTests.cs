@@ -38,8 +38,7 @@ public class MusicTests
     [Fact]
     public void MusicToggleMutesAndIsRemembered()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host host = Play.Start(_Prefs: prefs);
         string screen = Play.Run(host, "click Settings", "frames 30", "click Music");
         Assert.Contains("Music: [Off]", screen);

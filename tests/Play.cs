@@ -4,6 +4,14 @@ using Assets.Script.Battle;
 /// <summary>Builds the example's scene for a test and plays commands on it as a player.</summary>
 public static class Play
 {
+    /// <summary>A prefs file name that no run has written yet.</summary>
+    public static string NewPrefs()
+    {
+        string prefs = Path.GetTempFileName();
+        File.Delete(prefs);
+        return prefs;
+    }
+
     public static Host Start(int _Seed = 1, string _Prefs = null, bool _Bot = false, TextWriter _Out = null)
     {
         return new Host(_Seed, _Prefs, _Bot, _Out ?? new StringWriter());

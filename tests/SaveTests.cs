@@ -10,8 +10,7 @@ public class SaveTests
     [Fact]
     public void SavedGameResumesInALaterRun()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host first = Play.InGame(_Prefs: prefs);
         Play.Run(first, "click Menu", "settle", "click SkipDay", "click SkipDay", "click SkipDay",
             "click INC_STEPSBack", "click INC_STEPSYes", "settle", "click Play", "settle");

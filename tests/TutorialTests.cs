@@ -49,8 +49,7 @@ public class TutorialTests
     [Fact]
     public void SeenTutorialsAreRememberedWithTheSave()
     {
-        string prefs = Path.GetTempFileName();
-        File.Delete(prefs);
+        string prefs = Play.NewPrefs();
         Host first = Play.InGame(_Prefs: prefs, _Tutorials: true);
         Play.Run(first, "click OkTutorial", "settle");
 
