@@ -56,7 +56,7 @@ public class Scene
 
     // ---- helpers -------------------------------------------------------------------------
 
-    public static T Add<T>(GameObject _Obj) where T : Component
+    private static T Add<T>(GameObject _Obj) where T : Component
     {
         return _Obj.AddComponent<T>();
     }
