@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Script.Battle;
-using Assets.Script.Special;
 using Elemental_Warlords.Battle;
 using UnityEngine;
 
@@ -155,21 +154,19 @@ public class Host
     }
 
     /// <summary>Runs frames until no gem on the board has moved and the camera has stood for 100 frames (at most 1000).</summary>
-    public int Settle()
+    public void Settle()
     {
-        int still = 0, run = 0;
+        int still = 0;
         Vector3 cam = Scene.MainCamera.transform.position;
-        while (still < 100 && run < 1000 && !Quit)
+        for (int run = 0; still < 100 && run < 1000 && !Quit; run++)
         {
             Frame();
-            run++;
-            Battle battle = BoardGems().Select(g => g.Field).FirstOrDefault();
-            bool moving = BoardGems().Any(g => g.IsMove) || (battle != null && !battle.DestroyListEmpty());
+            List<Gem> gems = BoardGems();
+            bool moving = gems.Any(g => g.IsMove) || gems.Count > 0 && !gems[0].Field.DestroyListEmpty();
             bool camMoves = Scene.MainCamera.transform.position != cam;
             cam = Scene.MainCamera.transform.position;
             still = moving && Game.State == GameState.GS_IN_GAME || camMoves ? 0 : still + 1;
         }
-        return run;
     }
 
     // ---- the mouse -----------------------------------------------------------------------
