@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Assets.Script.Battle;
 using UnityEngine;
 using Xunit;
@@ -22,7 +23,8 @@ public class DayTests
         Assert.Equal(0f, handler.DayResult.position.y);
         Assert.StartsWith("Earning:", handler.Line1.text);
         Assert.Equal("Pay rent:- 100$", handler.Line4.text);
-        int total = int.Parse(handler.Total.text.Substring("Total:".Length).Replace(" ", "").TrimEnd('$'));
+        int total = Amount(handler.Total.text);
+        Assert.Equal(total, new[] { handler.Line1, handler.Line2, handler.Line3, handler.Line4, handler.Line5 }.Sum(l => Amount(l.text)));
 
         Play.Run(host, "click Continue", "settle");
 
@@ -64,5 +66,12 @@ public class DayTests
         Assert.Equal(GameState.GS_IN_MAIN_MENU, Game.State);
         Assert.Equal("MainMenuCamera", host.CameraAt());
         File.Delete(prefs);
+    }
+
+    /// <summary>The amount a result line shows after its label; an empty line shows none.</summary>
+    private static int Amount(string _Line)
+    {
+        string amount = _Line.Substring(_Line.LastIndexOf(':') + 1).Replace(" ", "").TrimEnd('$');
+        return amount.Length == 0 ? 0 : int.Parse(amount);
     }
 }

@@ -1590,10 +1590,7 @@ namespace Assets.Script.Battle
             {
                 Line5.text = string.Empty;
             }
-            // The day total counts leftover stock one to one, but Line2 shows it times 1.75, so
-            // the shown bonus and the summed total differ. Example: 10 left in each flask shows
-            // Bonus +70 while adding 40 to the total.
-            m_TotalForDay = (int)(m_DayScore + m_Green + m_Yellow + m_Red + m_Pink + m_EventVal + specialCost + ((_AllIce <= 0) ? 100 : 0));
+            m_TotalForDay = (int)(m_DayScore + _leftVolumesBonus + m_EventVal + specialCost + ((_AllIce <= 0) ? 100 : 0));
             Total.text = Localisation.Local("Total:") + m_TotalForDay.ToString("+ #;- #;0;") + "$";
         }
 
