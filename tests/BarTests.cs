@@ -99,11 +99,11 @@ public class BarTests
     {
         Host host = Play.InGame();
         Harvest(host, 'V');
-        for (int j = 0; j < 3; j++) host.GemAt(6, j).Cell.CellCover.Asset(host.Scene.Handler.Ice);
-        Board.Paint(host, Board.Plain().With(6, 0, 'V').With(6, 1, 'V').With(6, 2, 'V'));
+        for (int j = 0; j < 5; j++) host.GemAt(6, j).Cell.CellCover.Asset(host.Scene.Handler.Ice);
+        Board.Paint(host, Board.Plain().With(6, 0, 'V').With(6, 1, 'V').With(6, 2, 'V').With(6, 3, 'V').With(6, 4, 'V'));
         host.Settle();
         DataHandler handler = host.Scene.Handler;
-        Assert.Same(handler.IceBucketStates[3], handler.CoctailIncPB.renderer.material.mainTexture);
+        Assert.Same(handler.IceBucketStates[5], handler.CoctailIncPB.renderer.material.mainTexture);
         Request r = Order(host, 0, 3, 1, 10);
         int plus = r.Plus;
 
@@ -111,7 +111,7 @@ public class BarTests
 
         Assert.Equal(15, r.Money);
         Assert.Equal(plus + 1, r.Plus);
-        Assert.Same(handler.IceBucketStates[0], handler.CoctailIncPB.renderer.material.mainTexture);
+        Assert.Same(handler.IceBucketStates[2], handler.CoctailIncPB.renderer.material.mainTexture);
     }
 
     [Fact]

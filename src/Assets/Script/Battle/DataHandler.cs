@@ -2136,10 +2136,7 @@ namespace Assets.Script.Battle
             }
             Dock.Conditions.BucketUsed++;
             CoctailIncPB.Enable = m_IceBucketState >= 3;
-            // The texture index is halved here but not in IceBucketInc, so after a use the bucket
-            // picture does not match m_IceBucketState one to one. Example: state 5 minus 3 is 2,
-            // which shows texture 1.
-            CoctailIncPB.renderer.material.mainTexture = IceBucketStates[m_IceBucketState / 2];
+            CoctailIncPB.renderer.material.mainTexture = IceBucketStates[m_IceBucketState];
             CoctailIncSelect.Swich(CoctailIncPB.Enable, 2);
         }
 
