@@ -639,11 +639,8 @@ namespace Assets.Script.Special
 					Condition3.Text = Localisation.Local("Q13-1").Replace("@", Math.Max(0, 250 - m_Conditions.YellowBottlesBroke).ToString());
 
 					Cross1.renderer.enabled = m_Conditions.RedBottlesBroke >= 300;
-					// Marks and the repair check use different comparisons here: a mark can show
-					// at 250 yellow bottles while the repair needs 250 and the next case needs
-					// more than 250.
 					Cross2.renderer.enabled = m_Conditions.HummerLost > 4;
-					Cross3.renderer.enabled = m_Conditions.YellowBottlesBroke > 250;
+					Cross3.renderer.enabled = m_Conditions.YellowBottlesBroke >= 250;
 
 					m_CanRepair = 
 						(m_Conditions.RedBottlesBroke >= 300) &&
@@ -701,8 +698,7 @@ namespace Assets.Script.Special
 
 					Cross1.renderer.enabled = m_Conditions.GemsLeftPass;
 					Cross2.renderer.enabled = m_Conditions.BombLost > 4;
-					// The mark needs more than 5000 while the repair accepts exactly 5000.
-					Cross3.renderer.enabled = m_Conditions.Score > 5000;
+					Cross3.renderer.enabled = m_Conditions.Score >= 5000;
 					
 					m_CanRepair = 
 						(m_Conditions.GemsLeftPass) &&
@@ -814,8 +810,6 @@ namespace Assets.Script.Special
 					Condition3.Text = Localisation.Local("Q11-3").Replace("@", Math.Max(0, 5 - m_Conditions.BucketUsed).ToString());
 
 					Cross1.renderer.enabled = m_Conditions.Score >= 9000;
-					// The mark appears at 5 cocktails while the text counts down from 20; the
-					// repair itself needs only 5.
 					Cross2.renderer.enabled = m_Conditions.CocktailsP0 >= 5;
 					Cross3.renderer.enabled = m_Conditions.BucketUsed >= 5;
 					
