@@ -298,6 +298,8 @@ public class Host
     {
         StringWriter w = new StringWriter();
         w.WriteLine("state: " + Game.State + "   camera: " + CameraAt());
+        w.WriteLine("music: " + string.Join(", ", Scene.Handler.PipleMusic.Concat(Scene.Handler.PipleMusicSolo).Concat(new[] { Scene.Handler.MenuSound }).Where(s => s.isPlaying)
+            .Select(s => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}{2}", s.name, s.volume, s.mute ? " muted" : ""))));
         List<KeyValuePair<Vector3, string>> texts = new List<KeyValuePair<Vector3, string>>();
         foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(Component)))
         {
