@@ -102,6 +102,19 @@ public class BoardTests
         Assert.Equal("JAV", Board.Read(host, 8).Substring(0, 3));
     }
 
+    // Gems equal by kind and runs by their length, as their == operators have it.
+    [Fact]
+    public void EqualsComparesGemsByKindAndRunsByLength()
+    {
+        Host host = Play.Start();
+        Board.Paint(host, Board.Plain());
+
+        Assert.True(host.GemAt(0, 0).Equals(host.GemAt(1, 2)));
+        Assert.False(host.GemAt(0, 0).Equals(host.GemAt(0, 1)));
+        Assert.True(new Elemental_Warlords.Battle.MachResult(3, 1).Equals(new Elemental_Warlords.Battle.MachResult(1, 3)));
+        Assert.False(new Elemental_Warlords.Battle.MachResult(3, 0).Equals(new Elemental_Warlords.Battle.MachResult(4, 0)));
+    }
+
     [Fact]
     public void GemsFallPastLockedCoversAndEmptyCells()
     {

@@ -52,8 +52,7 @@ namespace Elemental_Warlords.Battle
                 return true;
             if (obj.GetType() != GetType())
                 return false;
-            // There is no Equals(MachResult) overload, so this resolves back to Equals(object).
-            return Equals((MachResult)obj);
+            return this == (MachResult)obj;
         }
 
         public override int GetHashCode() {

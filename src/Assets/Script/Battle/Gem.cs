@@ -547,8 +547,7 @@ namespace Assets.Script.Battle
                 return true;
             if (obj.GetType() != GetType())
                 return false;
-            // There is no Equals(Gem) overload, so this resolves back to Equals(object).
-            return Equals((Gem)obj);
+            return OpEqual(this, (Gem)obj);
         }
 
         public override int GetHashCode()
