@@ -2172,7 +2172,7 @@ namespace Assets.Script.Battle
             GameOverScreen.InstantSwitch(false);
             GameOverScreen.gameObject.SetActive(false);
             m_EventRandom.Clear();
-            MaxEvents = 1;
+            m_MaxEvents = 0;
             m_FogLife = 0;
 
             m_Day = 0;
@@ -2192,7 +2192,7 @@ namespace Assets.Script.Battle
             m_CoctailEff = 1;
 
             m_Field.BlockCount = 0;
-            m_MaxEvents = 0;
+            MaxEvents = 1;
             StepsCount = m_OrigStepsCount;
             MaxCount = m_OrigMaxCount;
             foreach (Request r in Requests)

@@ -62,12 +62,12 @@ namespace Assets.Script.Tools
                 
         if (m_Used.Count >= m_Items.Count && m_UsedGarbage.Count >= m_Garbage.Count)
         {
-            // After a full cycle the last used index is kept so the next pick does not repeat it
-            // right away.
+            // After a full cycle the last used index is kept, where there is another value to
+            // pick, so the next pick does not repeat it right away.
             int last = m_Used.Count > 0 ? m_Used[m_Used.Count-1] : -1;
             m_Used.Clear();
                     m_UsedGarbage.Clear();
-            if (last >= 0)
+            if (last >= 0 && m_Items.Count + m_Garbage.Count > 1)
             {
                 m_Used.Add(last);
             }
