@@ -142,6 +142,7 @@ public class BoardTests
 
         Assert.Equal("V", Board.Read(host, 8).Substring(0, 1));
         Assert.False(host.GemAt(8, 0).Cell.IsLocked());
+        Assert.False(new Cell { CellGem = host.GemAt(8, 0), CellBase = host.GemAt(8, 0).Cell.CellBase }.IsLocked());
         Assert.Equal("Locked", host.GemAt(8, 1).Cell.CellBase.Type);
         Assert.Same(host.Scene.Handler.IceBucketStates[1], host.Scene.Handler.CoctailIncPB.renderer.material.mainTexture);
     }

@@ -22,14 +22,13 @@ namespace Assets.Script.Battle
         }
         public bool IsLocked()
         {
-            // CellCover is dereferenced unchecked here, unlike in SetSize, so a cell without a
-            // cover needs one assigned first.
-            return CellCover.IsLocked() || CellGem.IsLocked();
+            // A cell may have no cover, as in SetSize.
+            return (CellCover != null && CellCover.IsLocked()) || CellGem.IsLocked();
         }
         public void Unlock()
         {
             // The cover is unlocked before the gem, one level per call.
-            if (CellCover.IsLocked())
+            if (CellCover != null && CellCover.IsLocked())
             {
                 CellCover.Unlock();
             }
