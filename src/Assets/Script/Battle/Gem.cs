@@ -209,10 +209,11 @@ namespace Assets.Script.Battle
 
         public void AssetFXMaterials(ParticleSystem _Root)
         {
-            // Only the first call, or a larger effect, adds slots; slot 0 is the root material and
-            // slot n+1 is child n.
-            if (m_FXMaterials.Count < _Root.transform.childCount)
+            // Only the first call, or a larger effect, makes the slots anew; slot 0 is the root
+            // material and slot n+1 is child n.
+            if (m_FXMaterials.Count < _Root.transform.childCount + 1)
             {
+                m_FXMaterials.Clear();
                 m_FXMaterials.Add(_Root.renderer.material);
                 for (int j = 0; j < _Root.transform.childCount; j++)
                 {
@@ -224,7 +225,6 @@ namespace Assets.Script.Battle
                 m_FXMaterials[0] = _Root.renderer.material;
                 for (int j = 0; j < _Root.transform.childCount; j++)
                 {
-                    // Throws if the new effect has more children than the slots already made.
                     m_FXMaterials[j + 1] = _Root.transform.GetChild(j).renderer.material;
                 }
             }
