@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Script.Battle;
 using Xunit;
@@ -13,7 +14,16 @@ public class PowerUpTests
         Board.Paint(host, Board.Plain().With(8, 0, 'V').With(8, 1, 'V').With(7, 2, 'V')
             .With(2, 5, 'V').With(2, 7, 'V').With(1, 6, 'V'));
 
-        Play.Run(host, "swap 7 2 8 2", "settle");
+        host.Execute("swap 7 2 8 2");
+        // The bot swaps only on a still board: no two gems trade places while the board moves.
+        for (int f = 0; f < 300; f++)
+        {
+            bool moving = host.BoardGems().Any(g => g.IsMove);
+            Dictionary<Gem, int> cells = host.BoardGems().ToDictionary(g => g, g => g.i * 9 + g.j);
+            host.Frame();
+            Assert.False(moving && host.BoardGems().Any(g => cells[g] != g.i * 9 + g.j && cells.Any(c => c.Value == g.i * 9 + g.j && c.Key.i * 9 + c.Key.j == cells[g])));
+        }
+        host.Settle();
 
         // The turn the player spent comes back only through a run of four.
         Assert.Equal(1f, host.Scene.Handler.GameTime.Size, 3);

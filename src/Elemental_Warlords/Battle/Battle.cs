@@ -1066,8 +1066,9 @@ namespace Elemental_Warlords.Battle
 	        } 
 	        else if (!m_ChangePlayer) 
 	        {
-                // The bot acts at most once every 0.3 seconds.
-                if (m_WaitTime <= 0f)
+                // The bot acts at most once every 0.3 seconds, and only on a still board, whose
+                // possible moves were found this frame.
+                if (m_WaitTime <= 0f && !InMove())
                 {
                     AiUpdate(); 	//действия искуственного интеллекта
                     m_WaitTime = 0.3f;
@@ -1573,8 +1574,7 @@ namespace Elemental_Warlords.Battle
                         e = pm;
                     }
                 }
-                m_ChangePlayer = e.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
-                Change(e.m_Cell, e.m_ToI, e.m_ToJ);
+                m_ChangePlayer = Change(e.m_Cell, e.m_ToI, e.m_ToJ) && e.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
 	        } 
 	        else 
 	        {
