@@ -95,11 +95,15 @@ public class BoardTests
         Host host = Play.InGame();
         // Row 0: joker, vine, vine is a run; row 8: joker, abcent, vine is not.
         Board.Paint(host, Board.Plain().With(0, 0, 'J').With(0, 1, 'V').With(0, 2, 'V').With(8, 0, 'J').With(8, 1, 'A').With(8, 2, 'V'));
+        host.GemAt(0, 1).Cell.CellCover.Asset(host.Scene.Handler.Ice);
+        host.GemAt(0, 2).Cell.CellCover.Asset(host.Scene.Handler.Ice);
 
         host.Settle();
 
         Assert.Equal("3", host.Scene.Handler.Red.text);
         Assert.Equal("JAV", Board.Read(host, 8).Substring(0, 3));
+        // The ice of the gems after the joker fills the bucket too.
+        Assert.Same(host.Scene.Handler.IceBucketStates[2], host.Scene.Handler.CoctailIncPB.renderer.material.mainTexture);
     }
 
     // Gems equal by kind and runs by their length, as their == operators have it.

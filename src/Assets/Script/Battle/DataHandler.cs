@@ -3160,7 +3160,7 @@ namespace Assets.Script.Battle
                 if (g.GemName == "Joker")
                 {
                     _Joker = true;
-                    break;
+                    continue;
                 }
                 if (g.IsSpecial)
                     CollectSpecial(g);
