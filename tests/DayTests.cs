@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Assets.Script.Battle;
 using UnityEngine;
 using Xunit;
@@ -13,6 +14,7 @@ public class DayTests
     {
         Host host = Play.InGame();
         DataHandler handler = host.Scene.Handler;
+        handler.IncCoctailCost(0.5f);
         handler.GameTime.Size = 0.06f;
         Play.Move(host);
         Assert.Equal("5 TURNS LEFT", handler.TurnsLeftText.GetComponent<EasyFontTextMesh>().Text);
@@ -33,6 +35,9 @@ public class DayTests
         Assert.Equal(("Balance:" + (400 + total).ToString("+ #;- #;0;") + "$"), handler.TotalLable.text);
         Assert.Equal(110, handler.StepsCount);
         Assert.True(PlayerPrefs.HasKey("GameData"));
+        // The bought cocktail cost lasts into the next day.
+        FieldInfo coeff = typeof(Assets.Script.Special.Request).GetField("m_PriceCoeff", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.All(handler.Requests, r => Assert.Equal(1.5f, coeff.GetValue(r)));
     }
 
     [Fact]

@@ -3015,7 +3015,7 @@ namespace Assets.Script.Battle
             m_Field.ResetField(false, false);
             GameTime.Size = 1;
             GuestTime.Size = 0;
-            m_PriceCoeff = 1;
+            m_PriceCoeff = 1 + m_AddPriceCoeff;
             m_Green = 0;
             m_Red = 0;
             m_Yellow = 0;
