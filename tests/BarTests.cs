@@ -70,6 +70,12 @@ public class BarTests
         Assert.Equal(0, DayScore(host));
         Assert.Equal(10, r.Money);
         Assert.True(r.Halo.localScale.x < 1);
+
+        // An order of a colour the guest dislikes keeps its low quality when its price changes.
+        Request disliked = Order(host, 1, System.Array.FindIndex(host.Scene.Handler.Guest.CurrGuest.Attitude, a => a < 0), 2, 10);
+        int quality = disliked.Quality;
+        disliked.SetPrice(20);
+        Assert.Equal(quality, disliked.Quality);
     }
 
     [Fact]
@@ -105,12 +111,13 @@ public class BarTests
         DataHandler handler = host.Scene.Handler;
         Assert.Same(handler.IceBucketStates[5], handler.CoctailIncPB.renderer.material.mainTexture);
         Request r = Order(host, 0, 3, 1, 10);
-        int plus = r.Plus;
+        int plus = r.Plus, quality = r.Quality;
 
         Play.Run(host, "click CoctailInc", "click Request1");
 
         Assert.Equal(15, r.Money);
         Assert.Equal(plus + 1, r.Plus);
+        Assert.Equal((int)(quality * 1.5f) + 5, r.Quality);
         Assert.Same(handler.IceBucketStates[2], handler.CoctailIncPB.renderer.material.mainTexture);
     }
 

@@ -350,6 +350,9 @@ using Battle;
 			
 			m_Plus = pm;
 
+			// The quality starts at 5 and moves by 5 a rating step; the ice bucket raises it.
+			m_Quality = 5 + 5 * m_Plus;
+
 			UpdateVals();
 		}
 
@@ -478,15 +481,6 @@ using Battle;
 
 		void UpdateVals()
 		{
-			// Only a non-negative rating resets the base to 5. A negative rating adds to the
-			// current m_Quality, so repeated calls keep lowering it.
-			if(m_Plus >= 0)
-			{
-				m_Quality = 5;
-			}
-
-			m_Quality += 5 * m_Plus;
-
 			// show updated components text.
 			GreenText.text = Green.ToString();
 			YellowText.text = Yellow.ToString();
@@ -527,6 +521,8 @@ using Battle;
 		public void IncPlus()
 		{
 			m_Plus++;
+
+			m_Quality += 5;
 
 			UpdateVals();
 		}
