@@ -49,6 +49,10 @@ public class MusicTests
         Assert.All(later.Scene.Handler.PipleMusic, m => Assert.True(m.mute));
         Play.Run(later, "click Settings", "frames 30", "click Music");
         Assert.All(later.Scene.Handler.PipleMusic, m => Assert.False(m.mute));
+
+        // Music saved on, as it starts: the button keeps its look.
+        ButtonSwitcher button = Play.Start(_Prefs: prefs).Scene.Handler.MusicSettings.GetComponent<ButtonSwitcher>();
+        Assert.NotEqual(button.ColorSwitch.r, button.renderer.material.color.r);
         File.Delete(prefs);
     }
 }

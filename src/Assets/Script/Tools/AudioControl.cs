@@ -19,13 +19,13 @@ namespace Assets.Script.Tools
         public void                     Start()
         {
             m_This = this;
-            if (PlayerPrefs.HasKey("SoundEnable"))
+            // Only a saved value that differs goes through the setter, which re-saves the preference
+            // and toggles every registered button.
+            if (PlayerPrefs.HasKey("SoundEnable") && (PlayerPrefs.GetInt("SoundEnable") > 0) != m_EnableSounds)
             {
-                // Goes through the setter, so loading also re-saves the preference and toggles
-                // every registered button.
                 EnableSounds = PlayerPrefs.GetInt("SoundEnable") > 0;
             }
-            if (PlayerPrefs.HasKey("MusicEnable"))
+            if (PlayerPrefs.HasKey("MusicEnable") && (PlayerPrefs.GetInt("MusicEnable") > 0) != m_EnableMusic)
             {
                 EnableMusic = PlayerPrefs.GetInt("MusicEnable") > 0;
             }
