@@ -90,6 +90,7 @@ public class DockTests
     {
         Host host = Play.Start();
         UFO ufo = host.Scene.Handler.Dock;
+        UnityEngine.Vector3 ground = ufo.transform.position;
         Play.Run(host, "click PlayNowButton", "click NewGame", "click Skip", "settle");
         ufo.CurrentRepair = 10;
         Set(ufo.Conditions, "Score=9000", "CocktailsP0=5", "BucketUsed=5");
@@ -103,5 +104,9 @@ public class DockTests
         Assert.False(host.Scene.Handler.AchivControl.Items.Find(a => a.AchivName == "Bye Bye").IsLock);
         Play.Run(host, "click GameOver", "settle");
         Assert.Equal(GameState.GS_IN_MAIN_MENU, Game.State);
+
+        // The win image stays over the menu, so the new game is started as its button does.
+        host.Scene.Handler.NewGame();
+        Assert.Equal(ground, ufo.transform.position);
     }
 }

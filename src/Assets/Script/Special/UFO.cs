@@ -941,8 +941,8 @@ namespace Assets.Script.Special
 			// Сбрасываем условия
 			ResetConditions();
 
-			// Запоминаем стартовую точку
-			m_StartFrom = transform.position;
+			// Возвращаемся в стартовую точку
+			transform.position = m_StartFrom;
             
 			// Отключаем лампочу
 			Light.renderer.enabled = false;
