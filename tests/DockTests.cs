@@ -68,7 +68,7 @@ public class DockTests
     [InlineData(7, "GuestsGreen=5", "CocktailsP1=20", "GreenBottlesBroke=350")]
     [InlineData(8, "BonusUsed=10", "StepsCount=141", "Score=7000")]
     [InlineData(9, "SpendMoney=5000", "GemsLeftPass=true", "PinkBottlesBroke=400")]
-    [InlineData(10, "Score=9000", "CocktailsP0=5", "BucketUsed=5")]
+    [InlineData(10, "Score=9000", "CocktailsP0=20", "BucketUsed=5")]
     [InlineData(11, "SpendMoney=7000", "GuestsYelow=5", "GemsLeftPass=true")]
     public void EachPartNeedsAllThreeOfItsConditions(int _Part, string _First, string _Second, string _Third)
     {
@@ -93,7 +93,7 @@ public class DockTests
         UnityEngine.Vector3 ground = ufo.transform.position;
         Play.Run(host, "click PlayNowButton", "click NewGame", "click Skip", "settle");
         ufo.CurrentRepair = 10;
-        Set(ufo.Conditions, "Score=9000", "CocktailsP0=5", "BucketUsed=5");
+        Set(ufo.Conditions, "Score=9000", "CocktailsP0=20", "BucketUsed=5");
         Play.Run(host, "click Dock");
 
         host.Frames(400);

@@ -806,16 +806,16 @@ namespace Assets.Script.Special
 				case 10:
 	
 					Condition1.Text = Localisation.Local("Q11-1");
-					Condition2.Text = Localisation.Local("Q11-2").Replace("@", Math.Max(0, 5 - m_Conditions.CocktailsP0).ToString());
+					Condition2.Text = Localisation.Local("Q11-2").Replace("@", Math.Max(0, 20 - m_Conditions.CocktailsP0).ToString());
 					Condition3.Text = Localisation.Local("Q11-3").Replace("@", Math.Max(0, 5 - m_Conditions.BucketUsed).ToString());
 
 					Cross1.renderer.enabled = m_Conditions.Score >= 9000;
-					Cross2.renderer.enabled = m_Conditions.CocktailsP0 >= 5;
+					Cross2.renderer.enabled = m_Conditions.CocktailsP0 >= 20;
 					Cross3.renderer.enabled = m_Conditions.BucketUsed >= 5;
 					
 					m_CanRepair = 
 						(m_Conditions.Score >= 9000) &&
-						(m_Conditions.CocktailsP0 >= 5) &&
+						(m_Conditions.CocktailsP0 >= 20) &&
 						(m_Conditions.BucketUsed >= 5);
 					
 					break;
