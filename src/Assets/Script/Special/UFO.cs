@@ -224,7 +224,7 @@ namespace Assets.Script.Special
 			// Вычисляем, не закончили ли?
 			if (!m_Analys) {
 				// Первый полёт
-				if (m_CurrentRepair > 2) {
+				if (m_CurrentRepair >= 2) {
 					AchivControl.Statistic.FirstFly = true;
 					AchivControl.UnlockAchivement("First Fly");
 				}
