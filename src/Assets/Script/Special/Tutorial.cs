@@ -130,8 +130,8 @@ public class Tutorial : MonoBehaviour
 		if(NoShow)
 			return ;
 
-		// The dictionary indexer throws for an unknown name rather than returning null.
-		Transform value = m_TutorialsMap[_Name];
+		Transform value;
+		m_TutorialsMap.TryGetValue(_Name, out value);
 
 		if(value == null)
 			return ;
