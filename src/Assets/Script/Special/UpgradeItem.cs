@@ -196,7 +196,7 @@ namespace Assets.Script.Special
                 if (InPurcent)
                     LvlVal.Text += ((int)(Value * l_VirtualLvl * 100)).ToString() + "%";
                 else
-                    LvlVal.Text += ((int)Value * l_VirtualLvl).ToString();
+                    LvlVal.Text += ((int)(Value * l_VirtualLvl)).ToString();
             }
             if (NextLvlVal != null)
             {
