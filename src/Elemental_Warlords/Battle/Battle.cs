@@ -1235,7 +1235,7 @@ namespace Elemental_Warlords.Battle
                                     Selected.FalseMoveTo(selected.transform.position);      //просимулируем движение и правильное возвращение назад
                                     selected.FalseMoveTo(Selected.transform.position);      //возвращаем так же на место
                                     m_FieldObj.WrongSound.Play();
-                                    m_Selected = null;                                      //снимаем выделение
+                                    Selected = null;                                        //снимаем выделение
                                 }
                                 else // если совпали
                                 {
