@@ -51,7 +51,7 @@ namespace Assets.Script.Tools
 	    private TimeOut m_TimeOut = new TimeOut();
 	    private TimeOut m_ActivTime = new TimeOut();
 			
-	    private int				m_Turn = 1;
+	    private int				m_Turn = 0;
 			
 	    private bool			m_Enable = false;
 	    public bool			Enable
