@@ -1315,7 +1315,7 @@ namespace Assets.Script.Battle
                 {
                     Vector3 _To;
 
-                    Gem _FromTo = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count - 1)].m_Cell : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
+                    Gem _FromTo = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count)].m_Cell : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
                     int i = Mathf.Clamp(_FromTo.i, 1, m_Field.Rows() - 2);
                     int j = Mathf.Clamp(_FromTo.j, 1, m_Field.Collums() - 2);
                     _To = m_Field.GetCell(i, j).CellBase.transform.position;
