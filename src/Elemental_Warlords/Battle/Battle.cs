@@ -132,46 +132,46 @@ namespace Elemental_Warlords.Battle
             {
                 return;
             }
-            Gem cembos = lvGem;
-            int nextUpper = _I, jumpEnd = _I;
+            Gem runKind = lvGem;
+            int nextUpper = _I, runEnd = _I;
 
-            for (int i = _I - 1; i >= 0 && CmpGems(m_Field[i, _J].CellGem, cembos); i--)
+            for (int i = _I - 1; i >= 0 && CmpGems(m_Field[i, _J].CellGem, runKind); i--)
             {
                 // A multi-react gem takes the kind of the next gem it meets, so the rest of the
                 // run is compared against that kind and not against the multi-react gem.
-                if (cembos.IsMultiReact())
+                if (runKind.IsMultiReact())
                 {
-                    cembos = m_Field[i, _J].CellGem;
+                    runKind = m_Field[i, _J].CellGem;
                 }
                 nextUpper = i;
             }
-            int bigMach = 1;
-            for (int i = nextUpper + 1; i < m_Rows && CmpGems(m_Field[i, _J].CellGem, cembos); i++)
+            int runLength = 1;
+            for (int i = nextUpper + 1; i < m_Rows && CmpGems(m_Field[i, _J].CellGem, runKind); i++)
             {
-                if (cembos.IsMultiReact())
+                if (runKind.IsMultiReact())
                 {
-                    cembos = m_Field[i, _J].CellGem;
+                    runKind = m_Field[i, _J].CellGem;
                 }
-                bigMach++;
-                jumpEnd = i;
+                runLength++;
+                runEnd = i;
             }
-            DestroyColumn(bigMach, nextUpper, _J, cembos);
+            DestroyColumn(runLength, nextUpper, _J, runKind);
 
             //Проверка состояния элементов с объединением в многогранник
-            if (lvGem.IsMultiReact() && jumpEnd <= _I)
+            if (lvGem.IsMultiReact() && runEnd <= _I)
             {
                 nextUpper = _I;
-                cembos = lvGem;
-                bigMach = 1;
-                for (int i = nextUpper + 1; i < m_Rows && CmpGems(m_Field[i, _J].CellGem, cembos); i++)
+                runKind = lvGem;
+                runLength = 1;
+                for (int i = nextUpper + 1; i < m_Rows && CmpGems(m_Field[i, _J].CellGem, runKind); i++)
                 {
-                    if (cembos.IsMultiReact())
+                    if (runKind.IsMultiReact())
                     {
-                        cembos = m_Field[i, _J].CellGem;
+                        runKind = m_Field[i, _J].CellGem;
                     }
-                    bigMach++;
+                    runLength++;
                 }
-                DestroyColumn(bigMach, nextUpper, _J, cembos);
+                DestroyColumn(runLength, nextUpper, _J, runKind);
             }
         }
 
@@ -186,7 +186,7 @@ namespace Elemental_Warlords.Battle
                     m_ChangePlayer = false;
                 }
                 DestroyedGems lvGems = new DestroyedGems();
-                bool cembaloClassic = false;
+                bool markedNew = false;
                 for (int i = 0; i < _MachCount; i++)
                 {
                     Gem g = m_Field[_StartI + i, _J].CellGem;
@@ -198,14 +198,14 @@ namespace Elemental_Warlords.Battle
                     // destruction.
                     if (!g.NeedToDestroy)
                     {
-                        cembaloClassic = true;
+                        markedNew = true;
                         g.NeedToDestroy = true;
                     }
                     // Each matched cell also hits any range-destroyable neighbours through
                     // DestroyStatic.
                     DestroyStatic(_StartI + i, _J);
                 }
-                if (cembaloClassic)
+                if (markedNew)
                 {
                     m_DestroyList.Add(lvGems);
                 }
@@ -219,46 +219,46 @@ namespace Elemental_Warlords.Battle
             {
                 return;
             }
-            int nextLeft = _J, jumpEnd = _J;
-            Gem cembos = lvGem;
+            int nextLeft = _J, runEnd = _J;
+            Gem runKind = lvGem;
 
             for (int i = _J - 1; i >= 0 && 
-                CmpGems(m_Field[_I, i].CellGem, cembos);
+                CmpGems(m_Field[_I, i].CellGem, runKind);
                 i--)
             {
-                if (cembos.IsMultiReact())
+                if (runKind.IsMultiReact())
                 {
-                    cembos = m_Field[_I, i].CellGem;
+                    runKind = m_Field[_I, i].CellGem;
                 }
                 nextLeft = i;
             }
 
-            int bigMach = 1;
+            int runLength = 1;
             for (int i = nextLeft + 1; i < m_Collums && 
-                CmpGems(m_Field[_I, i].CellGem, cembos) ; i++)
+                CmpGems(m_Field[_I, i].CellGem, runKind) ; i++)
             {
-                if (cembos.IsMultiReact())
+                if (runKind.IsMultiReact())
                 {
-                    cembos = m_Field[_I, i].CellGem;
+                    runKind = m_Field[_I, i].CellGem;
                 }
-                bigMach++;
-                jumpEnd = i;
+                runLength++;
+                runEnd = i;
             }
-            DestroyRow(bigMach, _I, nextLeft, cembos);
+            DestroyRow(runLength, _I, nextLeft, runKind);
 
             //Проверка состояния элементов с объединением в многогранник
-            if (lvGem.IsMultiReact() && jumpEnd <= _J)
+            if (lvGem.IsMultiReact() && runEnd <= _J)
             {
-                bigMach = 1;
-                for (int i = nextLeft + 1; i < m_Collums && CmpGems(m_Field[_I, i].CellGem, cembos); i++)
+                runLength = 1;
+                for (int i = nextLeft + 1; i < m_Collums && CmpGems(m_Field[_I, i].CellGem, runKind); i++)
                 {
-                    if (cembos.IsMultiReact())
+                    if (runKind.IsMultiReact())
                     {
-                        cembos = m_Field[_I, i].CellGem;
+                        runKind = m_Field[_I, i].CellGem;
                     }
-                    bigMach++;
+                    runLength++;
                 }
-                DestroyRow(bigMach, _I, nextLeft, cembos);
+                DestroyRow(runLength, _I, nextLeft, runKind);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Elemental_Warlords.Battle
                     m_ChangePlayer = false;
                 }
                 DestroyedGems lvGems = new DestroyedGems();
-                bool cembaloClassic = false;
+                bool markedNew = false;
                 for (int i = 0; i < _MachCount; i++)
                 {
                     Gem g = m_Field[_I, _StartJ + i].CellGem;
@@ -279,12 +279,12 @@ namespace Elemental_Warlords.Battle
                     lvGems.Add(g);
                     if (!g.NeedToDestroy)
                     {
-                        cembaloClassic = true;
+                        markedNew = true;
                         g.NeedToDestroy = true;
                     }
                     DestroyStatic(_I, _StartJ + i);
                 }
-                if (cembaloClassic)
+                if (markedNew)
                 {
                     m_DestroyList.Add(lvGems);
                 }
