@@ -313,13 +313,13 @@ namespace Elemental_Warlords.Battle
             // CheckColumn tests whether _Selected would make a vertical match if it were placed at
             // (_I, _J). The cell _Selected is in now is treated as the end of the line, because
             // that cell would hold the other gem after the swap.
-            Gem cembos = _Selected;		                                            //получаем информацию о типе и состоянии камня
+            Gem runKind = _Selected;		                                            //получаем информацию о типе и состоянии камня
 
-            int lvTestResult;
+            int lvStep;
             Gem TestGem;
-            for (lvTestResult = 1; _I - lvTestResult >= 0; lvTestResult++)
+            for (lvStep = 1; _I - lvStep >= 0; lvStep++)
             {
-                TestGem = m_Field[_I - lvTestResult, _J].CellGem;
+                TestGem = m_Field[_I - lvStep, _J].CellGem;
                 // Reaching the selected gem's own cell stops the scan, so the gem cannot be
                 // counted as a neighbour of itself.
                 if (TestGem.j == _Selected.j && TestGem.i == _Selected.i)
@@ -327,11 +327,11 @@ namespace Elemental_Warlords.Battle
                     break;
                 }
 
-                if (m_Field[_I - lvTestResult, _J].CellGem == cembos && !m_Field[_I - lvTestResult, _J].CellGem.InLatency() && !TestGem.IsMove)
+                if (m_Field[_I - lvStep, _J].CellGem == runKind && !m_Field[_I - lvStep, _J].CellGem.InLatency() && !TestGem.IsMove)
                 {
-                    nextUpper = _I - lvTestResult;
-                    if(cembos.IsMultiReact())
-                    { cembos = TestGem; }
+                    nextUpper = _I - lvStep;
+                    if(runKind.IsMultiReact())
+                    { runKind = TestGem; }
                 }
                 else
                 {
@@ -339,8 +339,8 @@ namespace Elemental_Warlords.Battle
                 }
 
             }
-	        int lvBigMach = 1;										//доходим до следующих ряд 
-            int jumpEnd = nextUpper;								//после того как последовательность закончилась проверяем правую сторону
+	        int lvRunLength = 1;										//доходим до следующих ряд 
+            int runEnd = nextUpper;								//после того как последовательность закончилась проверяем правую сторону
 
             for (int i = 1; nextUpper + i < m_Rows; i++)
 	        {
@@ -351,21 +351,21 @@ namespace Elemental_Warlords.Battle
                 }
                 // The target cell (_I, _J) counts as a match whatever gem is in it now, because
                 // _Selected would take its place.
-                if (TestGem == cembos || nextUpper + i == _I)
+                if (TestGem == runKind || nextUpper + i == _I)
 		        {
                     if (!TestGem.InLatency() && !TestGem.IsMove)
                     {
-                        ++lvBigMach;
-                        jumpEnd = nextUpper + i;
-                        // Once the target cell is counted, cembos is left unchanged, because the
+                        ++lvRunLength;
+                        runEnd = nextUpper + i;
+                        // Once the target cell is counted, runKind is left unchanged, because the
                         // gem in that cell is the one being moved away.
                         if (nextUpper + i == _I)                                        //если мы дошли до элемента-источника, то защищаем от измений
                         {
                             continue;
                         }
-                        if (cembos.IsMultiReact())
+                        if (runKind.IsMultiReact())
                         {
-                            cembos = TestGem;
+                            runKind = TestGem;
                         }
                         continue;
                     }
@@ -373,13 +373,13 @@ namespace Elemental_Warlords.Battle
 		        break;
 	        }
             //Проверка на многогранник
-            int result = 1;
+            int multiRunLength = 1;
 
             // Multi-react second pass: it counts downward from the target cell alone, in case the
             // gems above and below the target are of different kinds.
-            if (_Selected.IsMultiReact() && jumpEnd <= _I)
+            if (_Selected.IsMultiReact() && runEnd <= _I)
             {
-                nextUpper = _I; cembos = _Selected;
+                nextUpper = _I; runKind = _Selected;
                 for (int i = 1; nextUpper + i < m_Rows; i++)
                 {
                     Gem g = m_Field[nextUpper + i, _J].CellGem;
@@ -387,18 +387,18 @@ namespace Elemental_Warlords.Battle
                     {
                         break;
                     }
-                    if (g == cembos || nextUpper + i == _I)
+                    if (g == runKind || nextUpper + i == _I)
                     {
                         if (!g.InLatency() && !g.IsMove)
                         {
-                            ++result;
+                            ++multiRunLength;
                             if (nextUpper + i == _I)   //если мы дошли до элемента-источника, то защищаем от измений
                             {
                                 continue;
                             }
-                            if (cembos.IsMultiReact() && !g.IsMultiReact())
+                            if (runKind.IsMultiReact() && !g.IsMultiReact())
                             {
-                                cembos = g;
+                                runKind = g;
                             }
                             continue;
                         }
@@ -408,8 +408,8 @@ namespace Elemental_Warlords.Battle
             }
             // The longer of the two counts is kept. Results under 3 become 0, so any value above
             // zero is a real match of three or more.
-            lvBigMach = lvBigMach <= result ? result : lvBigMach;
-	        return lvBigMach < 3 ? 0 : lvBigMach;
+            lvRunLength = lvRunLength <= multiRunLength ? multiRunLength : lvRunLength;
+	        return lvRunLength < 3 ? 0 : lvRunLength;
         }
         /// <summary>
         /// Проверка сопоставляемости элемента с ячейками в строку
@@ -417,21 +417,21 @@ namespace Elemental_Warlords.Battle
         protected int CheckRow(Gem _Selected, int _I, int _J)
         {
 	        int nextLeft = _J;								//до какого столбца проходили
-            Gem cembos = _Selected;		                    //получаем информацию о типе и состоянии камня
-            int lvTestResult;
+            Gem runKind = _Selected;		                    //получаем информацию о типе и состоянии камня
+            int lvStep;
             Gem TestGem;
-            for (lvTestResult = 1;  _J - lvTestResult >= 0; lvTestResult++)
+            for (lvStep = 1;  _J - lvStep >= 0; lvStep++)
             {
-                TestGem = m_Field[_I, _J - lvTestResult].CellGem;
+                TestGem = m_Field[_I, _J - lvStep].CellGem;
                 if (TestGem.j == _Selected.j && TestGem.i == _Selected.i)
                 {
                     break;
                 }
-                if (TestGem == cembos && !TestGem.InLatency() && !TestGem.IsMove)
+                if (TestGem == runKind && !TestGem.InLatency() && !TestGem.IsMove)
                 {
-                    nextLeft = _J - lvTestResult;
-                    if(cembos.IsMultiReact())
-                    { cembos = TestGem; }
+                    nextLeft = _J - lvStep;
+                    if(runKind.IsMultiReact())
+                    { runKind = TestGem; }
                 }
                 else
                 {
@@ -439,8 +439,8 @@ namespace Elemental_Warlords.Battle
                 }
                 
             }
-	        int lvBigMach = 1;							    //доходим до следующих полей 
-            int jumpEnd = nextLeft;
+	        int lvRunLength = 1;							    //доходим до следующих полей 
+            int runEnd = nextLeft;
 
             for (int i = 1; nextLeft + i < m_Collums; i++)
 	        {
@@ -451,18 +451,18 @@ namespace Elemental_Warlords.Battle
                 }
                 // The same rule as in CheckColumn: the target column _J is counted as part of the
                 // run no matter what gem is in it.
-                if (TestGem == cembos || nextLeft + i == _J)
+                if (TestGem == runKind || nextLeft + i == _J)
 		        {
                     if (!TestGem.InLatency() && !TestGem.IsMove)
                     {
-                        ++lvBigMach;
-                        jumpEnd = nextLeft + i;
+                        ++lvRunLength;
+                        runEnd = nextLeft + i;
                         if (nextLeft + i == _J)                                        //если мы дошли до элемента-источника, то защищаемся от него.
                         {
                             continue;
                         }
-                            if (cembos.IsMultiReact())
-                            { cembos = TestGem; }
+                            if (runKind.IsMultiReact())
+                            { runKind = TestGem; }
                         continue;
                     }
 		        } 
@@ -471,10 +471,10 @@ namespace Elemental_Warlords.Battle
 	        }
 
             //Проверка на многогранник
-            int result = 1;
-            if (_Selected.IsMultiReact() && jumpEnd <= _J)
+            int multiRunLength = 1;
+            if (_Selected.IsMultiReact() && runEnd <= _J)
             {
-                nextLeft = _J; cembos = _Selected;
+                nextLeft = _J; runKind = _Selected;
                 for (int i = 1; nextLeft + i < m_Collums; i++)
                 {
                     Gem g = m_Field[_I, nextLeft + i].CellGem;
@@ -482,21 +482,21 @@ namespace Elemental_Warlords.Battle
                     {
                         break;
                     }
-                    if (g == cembos || nextLeft + i == _J)
+                    if (g == runKind || nextLeft + i == _J)
                     {
                         if (!g.InLatency() && !g.IsMove)
                         {
-                            ++result;
-                            if (cembos.IsMultiReact())     //меняем тип совпадения на тот, котоырй получилось
-                            { cembos = g; }
+                            ++multiRunLength;
+                            if (runKind.IsMultiReact())     //меняем тип совпадения на тот, котоырй получилось
+                            { runKind = g; }
                             continue;
                         }
                     }
                     break;
                 }
             }
-            lvBigMach = lvBigMach <= result ? result : lvBigMach;
-	        return lvBigMach < 3 ? 0 : lvBigMach;
+            lvRunLength = lvRunLength <= multiRunLength ? multiRunLength : lvRunLength;
+	        return lvRunLength < 3 ? 0 : lvRunLength;
         }
 
         /// <summary>
