@@ -598,9 +598,9 @@ namespace Elemental_Warlords.Battle
             if (gem.IsRangeDestroy && !gem.NeedToDestroy)
             {
                 gem.NeedToDestroy = true;
-                DestroyedGems m_Gems = new DestroyedGems();
-                m_Gems.Add(gem);
-                m_DestroyList.Add(m_Gems);
+                DestroyedGems lvGems = new DestroyedGems();
+                lvGems.Add(gem);
+                m_DestroyList.Add(lvGems);
 
                 // When the gem's LockCount is at most 1, the run of empty gems straight below it
                 // is removed too, so the column can fall through.
@@ -611,9 +611,9 @@ namespace Elemental_Warlords.Battle
                         if (m_Field[a, j].CellGem.IsEmpty)
                         {
                             m_Field[a, j].CellGem.NeedToDestroy = true;
-                            m_Gems = new DestroyedGems();
-                            m_Gems.Add(m_Field[a, j].CellGem);
-                            m_DestroyList.Add(m_Gems);
+                            lvGems = new DestroyedGems();
+                            lvGems.Add(m_Field[a, j].CellGem);
+                            m_DestroyList.Add(lvGems);
                         }
                         else
                         {
