@@ -1175,16 +1175,16 @@ namespace Elemental_Warlords.Battle
 		        else 
 		        {
                     // A click on a cover chooses the gem of the cell that the cover belongs to.
-                    Gem selected = lvHit.transform.GetComponent<Gem>() ?? 
+                    Gem hitGem = lvHit.transform.GetComponent<Gem>() ?? 
                         (lvHit.transform.GetComponent<Cover>() != null ? lvHit.transform.GetComponent<Cover>().Cell.CellGem : null); //получаем элемент на который ударил луч
 
-                    if (selected == null || selected.IsMove || selected.InLatency())
+                    if (hitGem == null || hitGem.IsMove || hitGem.InLatency())
 		            {
 			            return;
 		            }
                     // When the handler takes the click, for example for a cell-targeted action,
                     // the selection is dropped and no swap follows.
-                    if (m_Handler.CellSelect(selected.Cell))
+                    if (m_Handler.CellSelect(hitGem.Cell))
                     {
                         Selected = null;
                         return;
@@ -1193,7 +1193,7 @@ namespace Elemental_Warlords.Battle
                     {
                         return;
                     }
-                    if (selected.Cell.CellCover.IsLocked())
+                    if (hitGem.Cell.CellCover.IsLocked())
                     {
                         return;
                     }
@@ -1202,44 +1202,44 @@ namespace Elemental_Warlords.Battle
                     {
                         if (!m_MouseButtonDown)
                         {
-                            Selected = selected;//выделяем
+                            Selected = hitGem;//выделяем
                         }
                     }
                     else     //если выделение до этого наложили
                     {
-                        if (Selected.Cell == selected.Cell && !m_MouseButtonDown)
+                        if (Selected.Cell == hitGem.Cell && !m_MouseButtonDown)
                         {
 		                    Selected = null;
                             return;
 		                }
                         // Adjacency check: the gems must share a row or a column and be one step
                         // apart.
-                        if (Selected.i == selected.i || Selected.j == selected.j)       //если смежный камень
+                        if (Selected.i == hitGem.i || Selected.j == hitGem.j)       //если смежный камень
                         {
-                            if (Mathf.Abs(Selected.i - selected.i) == 1 || Mathf.Abs(Selected.j - selected.j) == 1)
+                            if (Mathf.Abs(Selected.i - hitGem.i) == 1 || Mathf.Abs(Selected.j - hitGem.j) == 1)
 				            {  
 
-                                if (!selected.Moveable() || (Selected != null && (!Selected.Moveable() || Selected.InLatency()))) //если нельзя двигать камень
+                                if (!hitGem.Moveable() || (Selected != null && (!Selected.Moveable() || Selected.InLatency()))) //если нельзя двигать камень
                                 {
                                     return;
                                 }
 
-                                MachResult canSel = CanMach(Selected, selected.i, selected.j);
-                                MachResult canHit = CanMach(selected, Selected.i, Selected.j);
-                                bool test = !(canSel.Max() > 0|| canHit.Max() > 0);         //совпадает ли
+                                MachResult canSel = CanMach(Selected, hitGem.i, hitGem.j);
+                                MachResult canHit = CanMach(hitGem, Selected.i, Selected.j);
+                                bool noMatch = !(canSel.Max() > 0|| canHit.Max() > 0);         //совпадает ли
 
                                 // A swap that makes no match plays a fake swap-and-return and a
                                 // wrong sound. The field array is left unchanged.
-                                if (test)       //если не с кем не совпали 
+                                if (noMatch)       //если не с кем не совпали 
                                 {
-                                    Selected.FalseMoveTo(selected.transform.position);      //просимулируем движение и правильное возвращение назад
-                                    selected.FalseMoveTo(Selected.transform.position);      //возвращаем так же на место
+                                    Selected.FalseMoveTo(hitGem.transform.position);      //просимулируем движение и правильное возвращение назад
+                                    hitGem.FalseMoveTo(Selected.transform.position);      //возвращаем так же на место
                                     m_FieldObj.WrongSound.Play();
                                     Selected = null;                                        //снимаем выделение
                                 }
                                 else // если совпали
                                 {
-                                    if (!Change(Selected, selected.i, selected.j))          //пробуем совпасть, если нельзя, то возвращаем к истоку
+                                    if (!Change(Selected, hitGem.i, hitGem.j))          //пробуем совпасть, если нельзя, то возвращаем к истоку
                                     {
                                         return;
                                     }
@@ -1257,12 +1257,12 @@ namespace Elemental_Warlords.Battle
                             }
                             else  //иначе выделяем новый камень
                             {
-                                Selected = selected;
+                                Selected = hitGem;
                             }
                         }
                         else  //иначе выделяем новый камень
                         {
-                            Selected = selected;
+                            Selected = hitGem;
                         }
                     }
 		        }
