@@ -1426,9 +1426,9 @@ namespace Elemental_Warlords.Battle
             }
         }
 
-        private void ResetGems(ref List<Gem> lv_FreeGems)
+        private void ResetGems(ref List<Gem> _FreeGems)
         {
-            int freeElementIndex = 0, lastUpGem = -1;
+            int freeElementIndex = 0, lastQueuedColumn = -1;
             for (int i = 0; i < m_Rows; i++)
             {
                 for (int j = 0; j < m_Collums; j++)
@@ -1437,18 +1437,18 @@ namespace Elemental_Warlords.Battle
                     {
                         // It uses the next gem from the pool that is still marked for destruction.
                         // Gems in the pool that were unlocked in the meantime are skipped.
-                        Gem lvCurrent = lv_FreeGems[freeElementIndex];
+                        Gem lvCurrent = _FreeGems[freeElementIndex];
                         while (!lvCurrent.NeedToDestroy)
                         {
-                            lvCurrent = lv_FreeGems[++freeElementIndex];
+                            lvCurrent = _FreeGems[++freeElementIndex];
                         }
 
                         // A queued special gem takes the place of at most one new gem per column
                         // in a row. The stack is last in, first out.
-                        if (m_NeedToCreate.Count > 0 && lastUpGem != j)
+                        if (m_NeedToCreate.Count > 0 && lastQueuedColumn != j)
                         {
                             lvCurrent.Asset(m_NeedToCreate.Pop());
-                            lastUpGem = j;
+                            lastQueuedColumn = j;
                         }
                         else
                         {
