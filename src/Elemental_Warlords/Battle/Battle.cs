@@ -1556,25 +1556,25 @@ namespace Elemental_Warlords.Battle
         {
 	        if (m_PossibleMoves.Count != 0)
 	        {
-                PossibleMove e = m_PossibleMoves[Random.Range(0, m_PossibleMoves.Count)];
+                PossibleMove best = m_PossibleMoves[Random.Range(0, m_PossibleMoves.Count)];
                 foreach (PossibleMove pm in m_PossibleMoves)
                 {
                     // The bot picks the largest match. Ties are decided by m_Coeff, and a pick
                     // whose gem is "Scull" is replaced by any equal-count move.
-                    if (pm.m_Count > e.m_Count)
+                    if (pm.m_Count > best.m_Count)
                     {
-                        e = pm;
+                        best = pm;
                     }
-                    else if (pm.m_Count == e.m_Count && e.m_Cell.GemName == "Scull")
+                    else if (pm.m_Count == best.m_Count && best.m_Cell.GemName == "Scull")
                     {
-                        e = pm;
+                        best = pm;
                     }
-                    else if (pm.m_Count == e.m_Count && pm.m_Coeff > e.m_Coeff && e.m_Cell.GemName != "Scull")
+                    else if (pm.m_Count == best.m_Count && pm.m_Coeff > best.m_Coeff && best.m_Cell.GemName != "Scull")
                     {
-                        e = pm;
+                        best = pm;
                     }
                 }
-                m_ChangePlayer = Change(e.m_Cell, e.m_ToI, e.m_ToJ) && e.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
+                m_ChangePlayer = Change(best.m_Cell, best.m_ToI, best.m_ToJ) && best.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
 	        } 
 	        else 
 	        {
