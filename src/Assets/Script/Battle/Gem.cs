@@ -314,16 +314,16 @@ namespace Assets.Script.Battle
             return ReactWith.Count > 0;
         }
        
-        private  List<string> m_DestroyAS = new List<string>();
+        private  List<string> m_DestroyTypes = new List<string>();
         public List<string> DestroyTypes
         {
-            get { return m_DestroyAS; }
+            get { return m_DestroyTypes; }
             private set { }
         }
 
         public  void DestroyAS(string _Type)
         {
-            m_DestroyAS.Add(_Type);
+            m_DestroyTypes.Add(_Type);
         }
 
         public   bool Moveable()
