@@ -12,7 +12,7 @@ namespace Elemental_Warlords.Battle
         /// <summary>
         /// Name of the last gem returned, so two calls in a row never give the same kind.
         /// </summary>
-        private string m_Priv = string.Empty;
+        private string m_PrevName = string.Empty;
 
         public FabricGem()
         {
@@ -42,12 +42,12 @@ namespace Elemental_Warlords.Battle
         {
 
             // Throws when the map is empty, because Range(0, 0) gives 0 and key 0 is missing.
-            Gem temp = m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
+            Gem pick = m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
             // Loops forever if every stored gem has the same GemName as the previous pick.
-            while (temp.GemName == m_Priv)
-                temp = m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
-            m_Priv = temp.GemName;
-            return temp;
+            while (pick.GemName == m_PrevName)
+                pick = m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
+            m_PrevName = pick.GemName;
+            return pick;
         }
 
         public List<Gem> GetObjectList()
