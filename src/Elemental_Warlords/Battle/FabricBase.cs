@@ -21,9 +21,9 @@ namespace Elemental_Warlords.Battle
             m_Map.Add(m_Map.Count, _Item);
             return this;
         }
-        public FabricBase Add(List<Base> _Item)
+        public FabricBase Add(List<Base> _Items)
         {
-            foreach(Base item in _Item)
+            foreach(Base item in _Items)
             {
                 if (item != null)
                 {

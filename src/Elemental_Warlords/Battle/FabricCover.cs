@@ -21,9 +21,9 @@ namespace Elemental_Warlords.Battle
             m_Map.Add(m_Map.Count, _Item);
             return this;
         }
-        public FabricCover Add(List<Cover> _Item)
+        public FabricCover Add(List<Cover> _Items)
         {
-            foreach (Cover item in _Item)
+            foreach (Cover item in _Items)
             {
                 if (item != null)
                 {

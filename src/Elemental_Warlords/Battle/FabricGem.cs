@@ -25,9 +25,9 @@ namespace Elemental_Warlords.Battle
             m_Map.Add(m_Map.Count, _Item);
             return this;
         }
-        public FabricGem Add(List<Gem> _Item)
+        public FabricGem Add(List<Gem> _Items)
         {
-            foreach (Gem item in _Item)
+            foreach (Gem item in _Items)
             {
                 // Null entries are skipped so the keys stay dense and GetRandom never returns
                 // null.
