@@ -36,8 +36,7 @@ namespace Elemental_Warlords.Battle
         {
             // The upper bound is exclusive, so with 3 bases the index is 0 to 2; an empty map
             // throws.
-            int index = UnityEngine.Random.Range(0, m_Map.Count);
-            return m_Map[index];
+            return m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
         }
 
         public List<Base> GetObjectList()

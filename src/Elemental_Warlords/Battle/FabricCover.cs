@@ -36,8 +36,7 @@ namespace Elemental_Warlords.Battle
         {
             // Range with int bounds excludes the upper bound, so with 4 covers the index is 0 to
             // 3; an empty map throws.
-            int index = UnityEngine.Random.Range(0, m_Map.Count);
-            return m_Map[index];
+            return m_Map[UnityEngine.Random.Range(0, m_Map.Count)];
         }
 
         public List<Cover> GetObjectList()
