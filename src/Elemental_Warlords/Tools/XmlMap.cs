@@ -14,10 +14,8 @@ namespace Elemental_Warlords.Tools
 
         public void ReadXml(System.Xml.XmlReader _Reader)
         {
-            bool wasEmpty = _Reader.IsEmptyElement;
-
             // An empty element holds no items; read past it and leave the map unchanged.
-            if (wasEmpty)
+            if (_Reader.IsEmptyElement)
             {
                 _Reader.Read();
                 return;
@@ -69,8 +67,7 @@ namespace Elemental_Warlords.Tools
                 _Writer.WriteEndElement();
 
                 _Writer.WriteStartElement("value");
-                TValue value = this[key];
-                valueSerializer.Serialize(_Writer, value);
+                valueSerializer.Serialize(_Writer, this[key]);
                 _Writer.WriteEndElement();
 
                 _Writer.WriteEndElement();
