@@ -57,8 +57,8 @@ namespace Assets.Script.Special
         private bool m_StilTramble = true;				// Свёрлит в небе!
         private Vector3 m_SkyLoc;						// Координата в небе
         private TimeOut m_TimeOut = new TimeOut();		// Таймаут
-        private TimeOut lv_TimeOut = new TimeOut();		// Таймаут
-        private TimeOut lv_LightTimer = new TimeOut();	// Таймер мигания лампочки
+        private TimeOut m_PhaseTimeOut = new TimeOut();		// Таймаут
+        private TimeOut m_LightTimer = new TimeOut();	// Таймер мигания лампочки
         private bool m_Fly;								// В небе!!!
         private bool m_CanRepair;						// Условия установки выполнены
 
@@ -136,8 +136,8 @@ namespace Assets.Script.Special
 			m_StilTramble = true;									// Посверлить
 			m_InSky = false;										// А то сверлит :)
 			m_Fly = false;											// В небе :)
-			lv_TimeOut.Set(0);										// Сбрасываем таймаут
-			lv_LightTimer.Set(0);									// И таймаут маяка
+			m_PhaseTimeOut.Set(0);										// Сбрасываем таймаут
+			m_LightTimer.Set(0);									// И таймаут маяка
 		}
 
 		/// <summary>
@@ -427,12 +427,12 @@ namespace Assets.Script.Special
 		private bool TrambleInSky() {
 			// Works as a toggle on the shared timeout: the first expiry starts a 4 second shake
 			// and returns true, and the next expiry stops it and returns false.
-			if (lv_TimeOut.IsOut()) {
+			if (m_PhaseTimeOut.IsOut()) {
 				if (m_Trembler.Enable) {
 					m_Trembler.Enable = false;
 					return false;
 				} else {
-					lv_TimeOut.Set(4);					// Свёрлит 4 сек
+					m_PhaseTimeOut.Set(4);					// Свёрлит 4 сек
 					m_Trembler.Enable = true;
 					// The point where the shake starts becomes the centre that all random targets
 					// are offset from.
@@ -477,12 +477,12 @@ namespace Assets.Script.Special
 		private bool FlyInSky() {
 			// Same toggle as TrambleInSky, but m_Fly is the flag instead of the trembler, so the
 			// ship wanders without shaking.
-			if (lv_TimeOut.IsOut()) {
+			if (m_PhaseTimeOut.IsOut()) {
 				if (m_Fly) {
 					m_Fly = false;
 					return false;
 				} else {
-					lv_TimeOut.Set(4);					// Свёрлит 4 сек
+					m_PhaseTimeOut.Set(4);					// Свёрлит 4 сек
 					m_Fly = true;
 					m_SkyLoc = transform.position;		// Это - центр неба!
 					m_PrivLoc = m_SkyLoc; m_PrivLoc.y -= 2;
@@ -517,12 +517,12 @@ namespace Assets.Script.Special
 		private bool Tramble() {
 			// On the ground it shakes for 2 seconds and then returns false; there is no sky
 			// movement.
-			if (lv_TimeOut.IsOut()) {
+			if (m_PhaseTimeOut.IsOut()) {
 				if (m_Trembler.Enable) {
 					m_Trembler.Enable = false;
 					return false;
 				} else {
-					lv_TimeOut.Set(2);					// Свёрлит 2 сек
+					m_PhaseTimeOut.Set(2);					// Свёрлит 2 сек
 					m_Trembler.Enable = true;
 					return true;
 				}
@@ -536,11 +536,11 @@ namespace Assets.Script.Special
 		private bool LightBlink() {
 			// A single blink: light on for 2 seconds, then off with a false result that ends the
 			// first test run.
-			if (lv_LightTimer.IsOut()) {
+			if (m_LightTimer.IsOut()) {
 				if (! Light.renderer.enabled) {					// Если выключен, то включаем
 					Light.renderer.enabled = true;
 					Light.enabled = true;
-					lv_LightTimer.Set(2);
+					m_LightTimer.Set(2);
 					return true;
 				} else {
 					Light.enabled = false;
@@ -928,8 +928,8 @@ namespace Assets.Script.Special
 				return;
 			}
 
-			lv_LightTimer.Update();
-			lv_TimeOut.Update();
+			m_LightTimer.Update();
+			m_PhaseTimeOut.Update();
 
 			UpdateState();						// Обновляем состояние
 		}				
