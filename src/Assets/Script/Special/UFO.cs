@@ -449,23 +449,23 @@ namespace Assets.Script.Special
 				Vector3 Start = transform.position;
 				// Random offset within Radius on x and y, with z fixed at the centre plane.
 				Vector3 Target = new Vector3(UnityEngine.Random.Range(-Radius, Radius), UnityEngine.Random.Range(-Radius, Radius), 0);
-				Vector3 Target2 = Target;
+				Vector3 midPointTo = Target;
 
 				// First handle is one unit from the current position, pointing away from the
 				// previous point, so consecutive segments join without a sharp turn.
-				Vector3 Little = Start - m_PrivLoc; Little.Normalize();
-                Little += Start;
+				Vector3 midPointFrom = Start - m_PrivLoc; midPointFrom.Normalize();
+                midPointFrom += Start;
 
 				// Second handle uses the same offset with half the height, e.g. offset (0.8, -0.6)
 				// gives a handle at (0.8, -0.3) from the centre.
-				Target2.y /= 2f;
+				midPointTo.y /= 2f;
 
 				Target += m_SkyLoc;
-				Target2 += m_SkyLoc;
+				midPointTo += m_SkyLoc;
 
-				m_PrivLoc = Target2;
+				m_PrivLoc = midPointTo;
 
-				m_Mover.MoveEx(Start, Target, Little, Target2, 0.6f);
+				m_Mover.MoveEx(Start, Target, midPointFrom, midPointTo, 0.6f);
 			} 
 
 			return true;
@@ -493,19 +493,19 @@ namespace Assets.Script.Special
 			if ((m_Fly) && (!m_Mover.Busy())) {
 				Vector3 Start = transform.position;
 				Vector3 Target = new Vector3(UnityEngine.Random.Range(-Radius, Radius), UnityEngine.Random.Range(-Radius, Radius), 0);
-				Vector3 Target2 = Target;
+				Vector3 midPointTo = Target;
 
-				Vector3 Little = Start - m_PrivLoc; Little.Normalize();
-				Little += Start;
+				Vector3 midPointFrom = Start - m_PrivLoc; midPointFrom.Normalize();
+				midPointFrom += Start;
 
-				Target2.y /= 2f;
+				midPointTo.y /= 2f;
 
 				Target += m_SkyLoc;
-				Target2 += m_SkyLoc;
+				midPointTo += m_SkyLoc;
 
-				m_PrivLoc = Target2;
+				m_PrivLoc = midPointTo;
 
-				m_Mover.MoveEx(Start, Target, Little, Target2, 0.6f);
+				m_Mover.MoveEx(Start, Target, midPointFrom, midPointTo, 0.6f);
 			} 
 
 			return true;
