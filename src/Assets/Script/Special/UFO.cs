@@ -147,14 +147,12 @@ namespace Assets.Script.Special
 			// Записываем данные
 			m_Conditions.CurrentRepair = m_CurrentRepair;								// Записываем шаг игры
 
-			string lv_Save;
 			XmlSerializer lv_Saver = new XmlSerializer(typeof(UFOConditions));
 			using (StringWriter lv_Writer = new StringWriter()) {
 				lv_Saver.Serialize(lv_Writer, m_Conditions);							// Серриализуем состояние
-				lv_Save = lv_Writer.ToString();
 			
 				// Сохраняем
-				PlayerPrefs.SetString("UFOSave", lv_Save);
+				PlayerPrefs.SetString("UFOSave", lv_Writer.ToString());
 			}
 			// Flags are stored as 0 or 1, and Load treats any positive value as true.
 			PlayerPrefs.SetInt("EndGame", m_GameEnd ? 1 : 0);
