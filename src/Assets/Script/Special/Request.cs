@@ -149,13 +149,13 @@ using Battle;
 			
 			ChangeComponents();
 			
-			int c = m_EnableGreen + m_EnablePink + m_EnableRed + m_EnableYellow;
+			int colourCount = m_EnableGreen + m_EnablePink + m_EnableRed + m_EnableYellow;
 
             float mul = 1.1f;
 
 			// Worked example: green 3 and red 4 with a price factor of 1 give (1.1*7 - 1) * 0.7 =
 			// 4.69, which becomes 4. Each extra colour takes one off before scaling.
-			Money = (int)((mul * (Green + Yellow + Pink + Red) - (c - 1)) * 0.7f * m_PriceCoeff);
+			Money = (int)((mul * (Green + Yellow + Pink + Red) - (colourCount - 1)) * 0.7f * m_PriceCoeff);
 
 			// A requested bonus gem adds a flat 25, scaled by the price factor.
 			Money += m_NeedSpecial != null ? (int)(25  * m_PriceCoeff) : 0;
@@ -206,24 +206,24 @@ using Battle;
 				m_EnableRed = UnityEngine.Random.Range(0, 100) <= 50 ? 0 : 1;
 			}
 
-			int ca = m_EnableGreen + m_EnablePink + m_EnableRed + m_EnableYellow;
+			int colourCount = m_EnableGreen + m_EnablePink + m_EnableRed + m_EnableYellow;
 
-			if(ca > m_MaxCount)
+			if(colourCount > m_MaxCount)
 			{
 				// Colours are switched off at random until no more than m_MaxCount are left. A
 				// pick that lands on a colour already off just rolls again.
 				do
 				{
-					int sw = UnityEngine.Random.Range(0, 4);
+					int pick = UnityEngine.Random.Range(0, 4);
 
-					switch(sw)
+					switch(pick)
 					{
 					case 0:
 						if(m_EnableGreen > 0)
 						{
 							m_EnableGreen = 0;
 
-							ca--;
+							colourCount--;
 						}
 
 						break;
@@ -232,7 +232,7 @@ using Battle;
 						{
 							m_EnablePink = 0;
 
-							ca--;
+							colourCount--;
 						}
 
 						break;
@@ -241,7 +241,7 @@ using Battle;
 						{
 							m_EnableRed = 0;
 							
-							ca--;
+							colourCount--;
 						}
 
 						break;
@@ -250,13 +250,13 @@ using Battle;
 						{
 							m_EnableYellow = 0;
 							
-							ca--;
+							colourCount--;
 						}
 
 						break;
 					}
 				}
-				while(ca > m_MaxCount);
+				while(colourCount > m_MaxCount);
 			}
 			
 			// Random.Range with ints excludes the upper bound, so each amount is 1..m_MaxUp-1, or
@@ -336,19 +336,19 @@ using Battle;
 				allComps += m_Components[i];
 			}
 
-			float poss = (plus - minus) / allComps;
+			float lean = (plus - minus) / allComps;
 			
-			float absVal = Mathf.Abs(poss);
+			float absVal = Mathf.Abs(lean);
 
-			int pm = 0;
-			if(absVal > 0.72f) pm = 3;
-			else if(absVal > 0.44f) pm = 2;
-			else if(absVal > 0.16f) pm = 1;
+			int rating = 0;
+			if(absVal > 0.72f) rating = 3;
+			else if(absVal > 0.44f) rating = 2;
+			else if(absVal > 0.16f) rating = 1;
 
-			// With poss equal to 0, Mathf.Sign returns 1, so pm is still 0 either way.
-			pm *= (int)Mathf.Sign(poss);
+			// With lean equal to 0, Mathf.Sign returns 1, so rating is still 0 either way.
+			rating *= (int)Mathf.Sign(lean);
 			
-			m_Plus = pm;
+			m_Plus = rating;
 
 			// The quality starts at 5 and moves by 5 a rating step; the ice bucket raises it.
 			m_Quality = 5 + 5 * m_Plus;
@@ -494,15 +494,15 @@ using Battle;
 
 			// The on/off flags form a binary number, red as the high bit. Minus one, it picks a
 			// cocktail mesh, so the 15 non-empty combinations map to indices 0..14.
-			string val = m_EnableRed.ToString() + m_EnablePink.ToString() + m_EnableYellow.ToString() + m_EnableGreen.ToString();
+			string bits = m_EnableRed.ToString() + m_EnablePink.ToString() + m_EnableYellow.ToString() + m_EnableGreen.ToString();
 
-			int mod = Convert.ToInt32(val, 2);
-			mod--;
+			int meshIndex = Convert.ToInt32(bits, 2);
+			meshIndex--;
 			// Clamped to Coctails.Count, which is one past the last index.
-			mod = Mathf.Clamp(mod, 0, Coctails.Count);
+			meshIndex = Mathf.Clamp(meshIndex, 0, Coctails.Count);
 
 			// show updated request image.
-			RequestImage.GetComponent<MeshFilter>().sharedMesh = Coctails[mod].GetComponent<MeshFilter>().sharedMesh;	
+			RequestImage.GetComponent<MeshFilter>().sharedMesh = Coctails[meshIndex].GetComponent<MeshFilter>().sharedMesh;	
 
 			// show updated mony text.
 			MoneyText.text = Money.ToString() + "$";
