@@ -50,7 +50,7 @@ using Battle;
 		private int m_Plus = 0;
 		private int m_ChangeSign = 1;
 		private int m_ScaleGlow = 0; // 1 - up, -1 - down, 0 - none
-		private bool SoundPlayed = false;
+		private bool m_SoundPlayed = false;
 		
 		private bool m_NeedChange = false;
 		private float m_Angle = 0.0f;
@@ -395,20 +395,20 @@ using Battle;
 		{
 			if(_Val)
 			{
-				// SoundPlayed stops the ready sound from firing again on repeated true calls until
+				// m_SoundPlayed stops the ready sound from firing again on repeated true calls until
 				// a false call resets it.
-				if(!CoctailRedy.isPlaying && !SoundPlayed)
+				if(!CoctailRedy.isPlaying && !m_SoundPlayed)
 				{
 					CoctailRedy.Play();
 				}
 
-				SoundPlayed = true;
+				m_SoundPlayed = true;
 
 				m_ScaleGlow = 1;
 			}
 			else
 			{
-				SoundPlayed = false;
+				m_SoundPlayed = false;
 
 				m_ScaleGlow = -1;
 			}
