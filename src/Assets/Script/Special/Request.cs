@@ -151,11 +151,9 @@ using Battle;
 			
 			int colourCount = m_EnableGreen + m_EnablePink + m_EnableRed + m_EnableYellow;
 
-            float mul = 1.1f;
-
 			// Worked example: green 3 and red 4 with a price factor of 1 give (1.1*7 - 1) * 0.7 =
 			// 4.69, which becomes 4. Each extra colour takes one off before scaling.
-			Money = (int)((mul * (Green + Yellow + Pink + Red) - (colourCount - 1)) * 0.7f * m_PriceCoeff);
+			Money = (int)((1.1f * (Green + Yellow + Pink + Red) - (colourCount - 1)) * 0.7f * m_PriceCoeff);
 
 			// A requested bonus gem adds a flat 25, scaled by the price factor.
 			Money += m_NeedSpecial != null ? (int)(25  * m_PriceCoeff) : 0;
@@ -375,10 +373,8 @@ using Battle;
 				Halo.localScale -= step;
 			}
 
-			Vector3 nowScale = Halo.localScale;
-
 			// The halo scale is clamped to 0..1 and the animation stops at either end.
-			if(nowScale.x >= 1)
+			if(Halo.localScale.x >= 1)
 			{
 				Halo.localScale = new Vector3(1, 1, 1);
 				m_ScaleGlow = 0;
