@@ -112,9 +112,9 @@ namespace Assets.Script.Special
             m_Lock = true;
             // Same green tint as SetBought; the colour marks the item as used, while Unlock
             // restores white.
-            Color l_GrayColor = new Color(0.6f, 1f, 0.6f, 1f);
-            this.BackGround.renderer.material.color = l_GrayColor;
-            this.Icon.renderer.material.color = l_GrayColor;
+            Color l_GreenColor = new Color(0.6f, 1f, 0.6f, 1f);
+            this.BackGround.renderer.material.color = l_GreenColor;
+            this.Icon.renderer.material.color = l_GreenColor;
         }
         public void Unlock()
         {
@@ -381,9 +381,9 @@ namespace Assets.Script.Special
         private void SetBought()
         {
             m_Bought = true;
-            Color l_GrayColor = new Color(0.6f, 1f, 0.6f, 1f);
-            this.BackGround.renderer.material.color = l_GrayColor;
-            this.Icon.renderer.material.color = l_GrayColor;
+            Color l_GreenColor = new Color(0.6f, 1f, 0.6f, 1f);
+            this.BackGround.renderer.material.color = l_GreenColor;
+            this.Icon.renderer.material.color = l_GreenColor;
             m_Handler.Bought(Type);
         }
         /// <summary>
