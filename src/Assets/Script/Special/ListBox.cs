@@ -147,8 +147,8 @@ namespace Assets.Script.Special
             {
                 m_MousePos = Input.mousePosition;
                 m_DeltaMouse = m_MousePos - m_MousePrivPos;
-                Vector3 _Deltab = new Vector3(Mathf.Abs(m_DeltaMouse.x), Mathf.Abs(m_DeltaMouse.y), Mathf.Abs(m_DeltaMouse.z));
-                if (_Deltab.x > 2.0f || _Deltab.y > 2.0f || _Deltab.z > 2.0f)
+                Vector3 absDelta = new Vector3(Mathf.Abs(m_DeltaMouse.x), Mathf.Abs(m_DeltaMouse.y), Mathf.Abs(m_DeltaMouse.z));
+                if (absDelta.x > 2.0f || absDelta.y > 2.0f || absDelta.z > 2.0f)
                 {
                     m_MouseMoved = true;
                 }
