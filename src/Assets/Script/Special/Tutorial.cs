@@ -130,16 +130,16 @@ public class Tutorial : MonoBehaviour
 		if(NoShow)
 			return ;
 
-		Transform value;
-		m_TutorialsMap.TryGetValue(_Name, out value);
+		Transform tutor;
+		m_TutorialsMap.TryGetValue(_Name, out tutor);
 
-		if(value == null)
+		if(tutor == null)
 			return ;
 
 		m_ShowQueue.Enqueue(_Name);
 	}
 
-	void SwitchTutor(Transform lv_Tutor)
+	void SwitchTutor(Transform _Tutor)
 	{
 		if(m_PrivTutor != null)
 		{
@@ -148,9 +148,9 @@ public class Tutorial : MonoBehaviour
 
 		Game.State = GameState.GS_TUTORIAL;
 
-		m_PrivTutor = lv_Tutor;
+		m_PrivTutor = _Tutor;
 
-		lv_Tutor.gameObject.SetActive(true);
+		_Tutor.gameObject.SetActive(true);
 
 		Visible = true;
 
