@@ -4,7 +4,7 @@ using Assets.Script.Tools;
 namespace Assets.Script.Special
 {
     /// <summary>
-    /// Slides a banner down, holds it, then slides it back up. m_Popup is 0 idle, 1 moving in, 2
+    /// Slides a banner down, holds it, then slides it back up. m_Stage is 0 idle, 1 moving in, 2
     /// holding, 3 moving out.
     /// </summary>
     public class AchivmentPopup : MonoBehaviour {
@@ -13,7 +13,7 @@ namespace Assets.Script.Special
         public EasyFontTextMesh AchivementName;
         public Transform Camera;
         private BezierMoveLocal m_Move;
-        private int m_Popup = 0;
+        private int m_Stage = 0;
         private TimeOut m_Timer = new TimeOut();
 
 	    public void Start ()
@@ -29,12 +29,12 @@ namespace Assets.Script.Special
         public void Update()
         {
             m_Timer.Update();
-            switch (m_Popup)
+            switch (m_Stage)
             {
                 case 1:
                     if (!m_Move.Busy())
                     {
-                        m_Popup++;
+                        m_Stage++;
                         // Holds for 2.5 seconds once the slide-in has finished.
                         m_Timer.Set(2.5f);
                     }
@@ -46,13 +46,13 @@ namespace Assets.Script.Special
                         Vector3 end = start;
                         end.y += 3;
                         m_Move.MoveEx(start, end, 1);
-                        m_Popup++;
+                        m_Stage++;
                     }
                     break;
                 case 3:
                     if (!m_Move.Busy())
                     {
-                        m_Popup = 0;
+                        m_Stage = 0;
                     }
                     break;
            }
@@ -60,7 +60,7 @@ namespace Assets.Script.Special
 
         public bool InProgress()
         {
-            return m_Popup != 0;
+            return m_Stage != 0;
         }
 
         public void Popup()
@@ -72,7 +72,7 @@ namespace Assets.Script.Special
             Vector3 start = transform.localPosition;
             Vector3 end = start;
             end.y -= 3;
-            m_Popup = 1;
+            m_Stage = 1;
             m_Move.MoveEx(start, end, 1);
         }
     }
