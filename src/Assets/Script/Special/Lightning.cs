@@ -24,10 +24,10 @@ namespace Assets.Script.Special
 
             // Rejected picks are retried by undoing i, and the budget bounds the loop. After 1000
             // picks a rejection just uses up a strike, so a crowded board may get fewer than 18.
-            int iter = 1000;
+            int picksLeft = 1000;
             for (int i = 0; i < 18; i++)
             {
-                iter--;
+                picksLeft--;
                 int x = UnityEngine.Random.Range(0, _Field.Rows());
                 int y = UnityEngine.Random.Range(0, _Field.Collums());
                 Cell cell = _Field.GetCell(x, y);
@@ -35,7 +35,7 @@ namespace Assets.Script.Special
                 // twice.
                 if (cell.CellGem.InLatency() || cell.CellGem.IsMove || !cell.CellGem.EnableToBlow || cell.CellGem.NeedToDestroy)
                 {
-                    if (iter > 0)
+                    if (picksLeft > 0)
                     {
                         i--;
                         continue;
