@@ -9,17 +9,17 @@ namespace Assets.Script.Tools
     class AutoLocal : MonoBehaviour
     {
         EasyFontTextMesh m_Text = null;
-        bool m_Localize = false;
+        bool m_Localized = false;
         public void Start()
         {
-            if (m_Localize)
+            if (m_Localized)
                 return;
             m_Text = GetComponent<EasyFontTextMesh>();
             if (m_Text != null)
             {
                 m_Text.Text = Localisation.Local(m_Text.Text);
             }
-            m_Localize = true;
+            m_Localized = true;
         }
         /// <summary>
         /// Lets callers force the translation before this component's Start has run.
