@@ -88,11 +88,9 @@ namespace Assets.Script.Special
 
             m_NeedChange = true;
 
-            int index = m_Random.GetRandom();
-            Guest next = Guests[index];
             // The guest and its tip or price take effect at once, even though the visuals swap
             // later when it is off screen.
-            m_CurrentGuest = next;
+            m_CurrentGuest = Guests[m_Random.GetRandom()];
             if (_Fast)
             {
                 m_NeedChange = false;
