@@ -8,7 +8,7 @@ namespace Assets.Script.Tools
     /// </summary>
     class SpecialRandom
     {
-    private int m_Spec;
+    private int m_Preferred;
             
     private List<int> m_Items = new List<int>();
     private List<int> m_Used = new List<int>();
@@ -20,7 +20,7 @@ namespace Assets.Script.Tools
     {
         m_Items.Add(_Val);
         // New items reset the history and make the newest item the next preferred pick.
-        m_Spec = m_Items.Count - 1;
+        m_Preferred = m_Items.Count - 1;
         m_Used.Clear();
     }
             
@@ -37,13 +37,13 @@ namespace Assets.Script.Tools
             m_Items.RemoveAt(0);
         		m_Used.Clear();
             m_UsedGarbage.Clear();
-            m_Spec = m_Items.Count - 1;
+            m_Preferred = m_Items.Count - 1;
         }
             
         public void SetupRandom()
         {
         	// Unity's int Range excludes the maximum, so the last item is never chosen here.
-        	m_Spec = UnityEngine.Random.Range(0, m_Items.Count - 1);
+        	m_Preferred = UnityEngine.Random.Range(0, m_Items.Count - 1);
         }
             
     public int GetRandom()
@@ -55,10 +55,10 @@ namespace Assets.Script.Tools
         }
                 
         // The preferred index chosen by the last call is tried first.
-        int rez = m_Spec;
+        int rez = m_Preferred;
                 int garbage = 0;
                 
-        m_Spec = UnityEngine.Random.Range(0, m_Items.Count - 1);
+        m_Preferred = UnityEngine.Random.Range(0, m_Items.Count - 1);
                 
         if (m_Used.Count >= m_Items.Count && m_UsedGarbage.Count >= m_Garbage.Count)
         {
@@ -131,7 +131,7 @@ namespace Assets.Script.Tools
         {
                 m_Used.Clear();
                     m_UsedGarbage.Clear();
-                    m_Spec = m_Items.Count - 1;
+                    m_Preferred = m_Items.Count - 1;
         }
     }
 }
