@@ -55,8 +55,8 @@ namespace Assets.Script.Tools
         }
                 
         // The preferred index chosen by the last call is tried first.
-        int rez = m_Preferred;
-                int garbage = 0;
+        int index = m_Preferred;
+                int picked = 0;
                 
         m_Preferred = UnityEngine.Random.Range(0, m_Items.Count - 1);
                 
@@ -75,44 +75,44 @@ namespace Assets.Script.Tools
         if (m_Used.Count >= m_Items.Count)
         {
                 		// get from garbage
-                		rez = UnityEngine.Random.Range(0, m_Garbage.Count - 1);
+                		index = UnityEngine.Random.Range(0, m_Garbage.Count - 1);
                 		if(m_UsedGarbage.Count >= m_Garbage.Count)
                 		{
                 			m_UsedGarbage.Clear();
                 		}
                 		// Walk forward, wrapping, to the first unused garbage index.
-                		while (m_UsedGarbage.Contains(rez))
+                		while (m_UsedGarbage.Contains(index))
                 		{
-                			rez++;
-                			if (rez >= m_Garbage.Count)
+                			index++;
+                			if (index >= m_Garbage.Count)
                 			{
-                				rez = 0;
+                				index = 0;
                 			}
                 		}
-                		if(!m_UsedGarbage.Contains(rez))
+                		if(!m_UsedGarbage.Contains(index))
                 		{
-                			m_UsedGarbage.Add(rez);
+                			m_UsedGarbage.Add(index);
                 		}
-                		garbage = m_Garbage[rez];
+                		picked = m_Garbage[index];
         }
         else
         {
                 		// Walk forward, wrapping, to the first unused item index.
-                		while (m_Used.Contains(rez))
+                		while (m_Used.Contains(index))
                         {
-                            rez++;
-                            if (rez >= m_Items.Count)
+                            index++;
+                            if (index >= m_Items.Count)
                             {
-                                rez = 0;
+                                index = 0;
                             }
                         }
-                		garbage = m_Items[rez];
-                        if(!m_Used.Contains(rez))
+                		picked = m_Items[index];
+                        if(!m_Used.Contains(index))
                         {
-                        	m_Used.Add(rez);
+                        	m_Used.Add(index);
                         }
         }
-        			return garbage;
+        			return picked;
         }
                 
         public void Clear()
