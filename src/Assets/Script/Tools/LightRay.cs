@@ -54,8 +54,7 @@ namespace Assets.Script.Tools
 			
 			m_Angl += add;
 			
-			Vector3 axi = new Vector3(0, 0, 1);
-			transform.localRotation = Quaternion.AngleAxis(StartFrom+m_Angl, axi);
+			transform.localRotation = Quaternion.AngleAxis(StartFrom+m_Angl, new Vector3(0, 0, 1));
 		}
 	}
 }
