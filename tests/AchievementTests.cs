@@ -9,7 +9,7 @@ public class AchievementTests
         return _Host.Scene.Handler.AchivControl.Items.Find(a => a.AchivName == _Name);
     }
 
-    // Job 15: the list shows the achievements, locked ones as locked; an unlock pops up, the
+    // The list shows the achievements, locked ones as locked; an unlock pops up, the
     // next waits for it, and both are remembered in a later run.
     [Fact]
     public void UnlocksPopUpOneAtATimeAndAreRemembered()

@@ -34,7 +34,7 @@ public class BarTests
         return int.Parse(_Host.Scene.Handler.Score.text.Replace(" ", ""));
     }
 
-    // Job 8: a card lights up when the flasks hold its order; a click takes the bottles, pays,
+    // A card lights up when the flasks hold its order; a click takes the bottles, pays,
     // cheers the guest by its rating, sends a glass and turns the card to a new order.
     [Fact]
     public void CardMakesTheCocktailItsFlasksHold()
@@ -98,7 +98,7 @@ public class BarTests
         Assert.Equal(10, DayScore(host));
     }
 
-    // Job 9: broken ice fills the bucket; from three it raises an order's price by half and its
+    // Broken ice fills the bucket; from three it raises an order's price by half and its
     // rating by one.
     [Fact]
     public void IceBucketRaisesAnOrder()
@@ -133,7 +133,7 @@ public class BarTests
         Assert.Equal(10, DayScore(host));
     }
 
-    // Job 10: the mood bar drops over time; a served guest leaves with a tip by mood and the
+    // The mood bar drops over time; a served guest leaves with a tip by mood and the
     // next guest comes.
     [Fact]
     public void ServedGuestPaysATipByMoodAndTheNextComes()

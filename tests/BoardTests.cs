@@ -4,7 +4,7 @@ using Xunit;
 
 public class BoardTests
 {
-    // Job 4: a swap that makes a run of three clears it, the column falls, the bottles reach
+    // A swap that makes a run of three clears it, the column falls, the bottles reach
     // their flask and a turn is used.
     [Fact]
     public void SwapIntoRunOfThreeClearsItAndUsesATurn()
@@ -151,7 +151,7 @@ public class BoardTests
         Assert.Same(host.Scene.Handler.IceBucketStates[1], host.Scene.Handler.CoctailIncPB.renderer.material.mainTexture);
     }
 
-    // Job 5: after the arrow time-out an arrow points at the possible move.
+    // After the arrow time-out an arrow points at the possible move.
     [Fact]
     public void IdleBoardShowsTheHintArrowAtTheMove()
     {

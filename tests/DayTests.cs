@@ -7,7 +7,7 @@ using Xunit;
 
 public class DayTests
 {
-    // Job 11: the last turns warn, the day result sums the day, and Continue adds it, starts the
+    // The last turns warn, the day result sums the day, and Continue adds it, starts the
     // next day and saves.
     [Fact]
     public void DayEndsWithItsResultAndContinueStartsTheNext()

@@ -23,7 +23,7 @@ public class DockTests
         }
     }
 
-    // Job 14: the dock shows the current part's three conditions with what is left, crosses
+    // The dock shows the current part's three conditions with what is left, crosses
     // the met ones, installs the part when all are met and runs the test flight.
     [Fact]
     public void MeetingAPartsConditionsInstallsItAndRunsTheFlight()

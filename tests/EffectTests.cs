@@ -13,7 +13,7 @@ public class EffectTests
         return null;
     }
 
-    // Job 21: the scene's effects run where the scene uses them.
+    // The scene's effects run where the scene uses them.
     [Fact]
     public void SceneEffectsPlay()
     {
@@ -114,7 +114,7 @@ public class EffectTests
 
 public class LocalisationTests
 {
-    // Job 19: texts come from the localisation file with their numbers filled in.
+    // Texts come from the localisation file with their numbers filled in.
     [Fact]
     public void TextsComeFromTheFileWithTheirNumbers()
     {

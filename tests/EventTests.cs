@@ -5,7 +5,7 @@ using Assets.Script.Battle;
 using Assets.Script.Special;
 using Xunit;
 
-// Job 10: the guest's mood raises its good event at 0.65 and its bad event at 0.17; each kind of
+// The guest's mood raises its good event at 0.65 and its bad event at 0.17; each kind of
 // event has its effect on the bar and the board.
 public class EventTests
 {

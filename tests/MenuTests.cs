@@ -4,7 +4,7 @@ using Xunit;
 
 public class MenuTests
 {
-    // Job 2: Play slides out New game, and Resume only with a save; Settings fans out the toggles.
+    // Play slides out New game, and Resume only with a save; Settings fans out the toggles.
     [Fact]
     public void PlaySlidesOutNewGameAndResumeOnlyWithASave()
     {
@@ -56,7 +56,7 @@ public class MenuTests
         Assert.False(host.Quit);
     }
 
-    // Job 3: the comic's slides fade in one after another; the last one, or Skip, leads to the
+    // The comic's slides fade in one after another; the last one, or Skip, leads to the
     // lobby.
     [Fact]
     public void ComicSlidesFollowEachOtherIntoTheLobby()

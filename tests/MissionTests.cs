@@ -2,7 +2,7 @@ using System.Linq;
 using Assets.Script.Battle;
 using Xunit;
 
-// Job 12: from day 4 a mission comes with the day's event; each kind is set up on the board or
+// From day 4 a mission comes with the day's event; each kind is set up on the board or
 // as a target, turns green with a popup when met, and settles the event's award or fine.
 public class MissionTests
 {

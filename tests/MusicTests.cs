@@ -4,7 +4,7 @@ using Assets.Script.Tools;
 using UnityEngine;
 using Xunit;
 
-// Job 18: the music crossfades near a track's end, a happy guest brings in the solo track, and
+// The music crossfades near a track's end, a happy guest brings in the solo track, and
 // the music toggle mutes it all, remembered in a later run.
 public class MusicTests
 {

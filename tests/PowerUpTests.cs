@@ -5,7 +5,7 @@ using Xunit;
 
 public class PowerUpTests
 {
-    // Job 6: with the bot on, it answers the player's move with the best one on the board.
+    // With the bot on, it answers the player's move with the best one on the board.
     [Fact]
     public void BotPlaysTheBestMove()
     {
@@ -29,7 +29,7 @@ public class PowerUpTests
         Assert.Equal(1f, host.Scene.Handler.GameTime.Size, 3);
     }
 
-    // Job 7: the hammer clears the gem it is cast on and its count drops.
+    // The hammer clears the gem it is cast on and its count drops.
     [Fact]
     public void HammerClearsOneGem()
     {

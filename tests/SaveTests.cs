@@ -5,7 +5,7 @@ using Xunit;
 
 public class SaveTests
 {
-    // Job 17: a game saved at Play comes back in a later run with its day, money, power-ups,
+    // A game saved at Play comes back in a later run with its day, money, power-ups,
     // upgrades, event and mission.
     [Fact]
     public void SavedGameResumesInALaterRun()

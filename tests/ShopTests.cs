@@ -17,7 +17,7 @@ public class ShopTests
         return _Host.Scene.Handler.UpgradeStartPoint.Items.Cast<UpgradeItem>().First(u => u.Type == _Type);
     }
 
-    // Job 13: an item opens Yes/No; Yes buys it: money taken, level marker lit, price raised,
+    // An item opens Yes/No; Yes buys it: money taken, level marker lit, price raised,
     // effect applied.
     [Fact]
     public void YesBuysALevel()

@@ -3,7 +3,7 @@ using Xunit;
 
 public class StartTests
 {
-    // Job 1: the game starts to the main menu over a 9x9 board with no ready-made run of three.
+    // The game starts to the main menu over a 9x9 board with no ready-made run of three.
     [Fact]
     public void StartsToTheMainMenuWithAStableBoard()
     {

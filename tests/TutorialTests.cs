@@ -4,7 +4,7 @@ using Xunit;
 
 public class TutorialTests
 {
-    // Job 16: on the first day the tutorials pop up one at a time and pause the game until OK.
+    // On the first day the tutorials pop up one at a time and pause the game until OK.
     [Fact]
     public void TutorialsPopUpOneAtATimeAndPauseTheGame()
     {

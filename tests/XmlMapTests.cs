@@ -5,7 +5,7 @@ using Xunit;
 
 public class XmlMapTests
 {
-    // Job 20: a map written by XmlSerializer reads back with the same items.
+    // A map written by XmlSerializer reads back with the same items.
     [Fact]
     public void MapReadsBackTheItemsItWrote()
     {
