@@ -409,9 +409,9 @@ public class Scene
 
         // Flasks, right of the board on the screen (the cameras look back along z).
         string[] flasks = { "Red", "Yellow", "Green", "Pink" };
-        Transform[] fills = new Transform[4];
-        TextMesh[] counts = new TextMesh[4];
-        for (int k = 0; k < 4; k++)
+        Transform[] fills = new Transform[flasks.Length];
+        TextMesh[] counts = new TextMesh[flasks.Length];
+        for (int k = 0; k < flasks.Length; k++)
         {
             fills[k] = Obj(flasks[k] + "flask", null, -7 - k * 1.6f, -1, 1).transform;
             counts[k] = Text(flasks[k], null, -7 - k * 1.6f, -2.5f, 1);
