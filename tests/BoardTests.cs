@@ -10,8 +10,7 @@ public class BoardTests
     public void SwapIntoRunOfThreeClearsItAndUsesATurn()
     {
         Host host = Play.InGame();
-        string[] rows = Board.Plain().With(8, 0, 'V').With(8, 1, 'V').With(7, 2, 'V');
-        Board.Paint(host, rows);
+        Board.Paint(host, Board.Plain().With(8, 0, 'V').With(8, 1, 'V').With(7, 2, 'V'));
 
         Play.Run(host, "swap 7 2 8 2", "settle");
 

@@ -145,8 +145,7 @@ public class EventTests
         host.Scene.Handler.GuestTime.Size = 0.1f;
         host.Frames(80);
 
-        int[] flasks = Flasks(host);
-        Assert.Single(flasks, 0);
+        Assert.Single(Flasks(host), 0);
     }
 
     [Fact]
