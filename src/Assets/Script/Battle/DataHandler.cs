@@ -198,7 +198,7 @@ namespace Assets.Script.Battle
             // Mission targets come from the current day length. Example: StepsCount 100 means
             // collect 800 bottles, serve 8 guests (100/12 rounded down), and a money plan of 400
             // plus 100 for every 5 days.
-            m_CollectBottles = (int)(StepsCount * 8);
+            m_CollectBottles = StepsCount * 8;
             m_GuestsToServ = (int)(StepsCount / 12.0f);
             m_SeriesCount = 5;
             m_ActualSeries = m_SeriesCount;
@@ -207,7 +207,7 @@ namespace Assets.Script.Battle
             EventConditions select =  _Condition == EventConditions.EC_RANDOM? (EventConditions)m_ConditionsRandom.GetRandom() : _Condition;
             // Ice missions are moved to the next condition before day 6, the day when ice blocks
             // are first added.
-            if (m_Day < 6 && (EventConditions)select == EventConditions.EC_BRAKE_ICE)
+            if (m_Day < 6 && select == EventConditions.EC_BRAKE_ICE)
                 select = (EventConditions)((int)select + 1);
            m_Condition = select;
             string _Gain = m_EventVal <= 0 ? Localisation.Local("Fine:") : Localisation.Local("Award:");
@@ -1394,7 +1394,7 @@ namespace Assets.Script.Battle
             UpdateEvent(-1);
 
             if (m_EventVal != 0)
-                SetEventConditions((EventConditions)m_ConditionForNextDay);
+                SetEventConditions(m_ConditionForNextDay);
             else
                 SetEventConditions(EventConditions.EC_NONE);
 
@@ -1590,7 +1590,7 @@ namespace Assets.Script.Battle
             {
                 Line5.text = string.Empty;
             }
-            m_TotalForDay = (int)(m_DayScore + _leftVolumesBonus + m_EventVal + specialCost + ((_AllIce <= 0) ? 100 : 0));
+            m_TotalForDay = m_DayScore + _leftVolumesBonus + m_EventVal + specialCost + ((_AllIce <= 0) ? 100 : 0);
             Total.text = Localisation.Local("Total:") + m_TotalForDay.ToString("+ #;- #;0;") + "$";
         }
 
