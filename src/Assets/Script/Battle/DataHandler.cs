@@ -536,8 +536,7 @@ namespace Assets.Script.Battle
                 return;
             foreach (BezierMove part in m_GoodBadFXs)
             {
-                ParticleSystem q = part.GetComponent<ParticleSystem>();
-                q.Stop();
+                part.GetComponent<ParticleSystem>().Stop();
             }
         }
         private void SendFx(Vector3 _To, bool _Good)
@@ -770,8 +769,7 @@ namespace Assets.Script.Battle
                     {
                         for (int j = 0; j < m_Field.Collums(); j++)
                         {
-                            Cell _Cell = m_Field.GetCell(i, j);
-                            if (_Cell.CellGem.GemName == m_GemNameE)
+                            if (m_Field.GetCell(i, j).CellGem.GemName == m_GemNameE)
                                 m_Field.Destroy(i, j);
                         }
                     }
@@ -2232,8 +2230,7 @@ namespace Assets.Script.Battle
             m_Data.Upgrades = new List<UpgradeSave>();
             foreach (UpgradeItem _It in Upgrades)
             {
-                UpgradeSave _Sv = new UpgradeSave(_It);
-                m_Data.Upgrades.Add(_Sv);
+                m_Data.Upgrades.Add(new UpgradeSave(_It));
             }
         }
 
@@ -2264,8 +2261,7 @@ namespace Assets.Script.Battle
             ChangeGuest(false);
             for (int i = 0; i < m_Data.Upgrades.Count; i++)
             {
-                UpgradeSave _Sv = m_Data.Upgrades[i];
-                Upgrades[i].Load(_Sv);
+                Upgrades[i].Load(m_Data.Upgrades[i]);
             }
 
             UpdateDaylis();
