@@ -1235,7 +1235,7 @@ namespace Assets.Script.Battle
         {
             // Converts degrees to radians (pi / 180); the rotation is about the Y axis, so y is
             // left as is.
-            angle *= 0.0174532924f;
+            angle *= Mathf.Deg2Rad;
             float s = Mathf.Sin(angle);
             float c = Mathf.Cos(angle);
             float tempx = _Vec.x;
