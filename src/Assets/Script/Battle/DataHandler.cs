@@ -78,23 +78,23 @@ namespace Assets.Script.Battle
         private int m_MoneyPlan;
         private int m_ActualSeries;
 
-        private bool ConditionComplite;
+        private bool m_ConditionComplite;
 
         /// <summary>
         /// Setting this to true counts a finished daily mission and shows a popup, except when
         /// there is no mission. Writing true again counts again; CheckCondition returns early once
         /// it is set, which prevents that.
         /// </summary>
-        public bool m_ConditionComplite
+        public bool ConditionComplite
         {
             get
             {
-                return this.ConditionComplite;
+                return this.m_ConditionComplite;
             }
             set
             {
-                this.ConditionComplite = value;
-                if (ConditionComplite && m_Condition != EventConditions.EC_NONE)
+                this.m_ConditionComplite = value;
+                if (m_ConditionComplite && m_Condition != EventConditions.EC_NONE)
                 {
                     Popup.Popup();
                     Dock.Conditions.DaylyConditions++;
@@ -112,45 +112,45 @@ namespace Assets.Script.Battle
             // award nor fine.
             if (m_Event == 0)
                 return false;
-            if (m_ConditionComplite)
+            if (ConditionComplite)
                 return true;
             switch (m_Condition)
             {
                 case EventConditions.EC_NONE:
-                    m_ConditionComplite = true;
+                    ConditionComplite = true;
                     break;
                 case EventConditions.EC_BRAKE_ICE:
-                    m_ConditionComplite = m_Field.LockedCoversCount() == 0;
+                    ConditionComplite = m_Field.LockedCoversCount() == 0;
                     break;
                 case EventConditions.EC_BRAKE_BAD_GAMES:
-                    m_ConditionComplite = m_Field.BadGemsCount() == 0;
+                    ConditionComplite = m_Field.BadGemsCount() == 0;
                     break;
                 case EventConditions.EC_BRAKE_BASE:
-                    m_ConditionComplite = m_Field.LockedBaseCount() == 0;
+                    ConditionComplite = m_Field.LockedBaseCount() == 0;
                     break;
                 case EventConditions.EC_DOWN_FOLLOW:
-                    m_ConditionComplite = m_Field.GemCount("Condition") == 0;
+                    ConditionComplite = m_Field.GemCount("Condition") == 0;
                     break;
                 case EventConditions.EC_COLLECT_BOTTLES:
-                    m_ConditionComplite = m_CollectBottles <= 0;
+                    ConditionComplite = m_CollectBottles <= 0;
                     break;
                 case EventConditions.EC_SERV_GUESTS:
-                    m_ConditionComplite = m_GuestsToServ <= 0;
+                    ConditionComplite = m_GuestsToServ <= 0;
                     break;
                 case EventConditions.EC_COLLECT_ONECOLOR_SERIES:
-                    m_ConditionComplite = m_SeriesCount <= 0;
+                    ConditionComplite = m_SeriesCount <= 0;
                     break;
                 case EventConditions.EC_MONEY_PLAN:
-                    m_ConditionComplite = m_DayScore >= m_MoneyPlan;
+                    ConditionComplite = m_DayScore >= m_MoneyPlan;
                     break;
                 case EventConditions.EC_COMBO:
                     // Combo missions need ten actions in a row; IncCombo hands out bonuses at 6, 8
                     // and 11 on the same counter.
-                    m_ConditionComplite = m_Combo >= 10;
+                    ConditionComplite = m_Combo >= 10;
                     break;
 
             }
-            return m_ConditionComplite;
+            return ConditionComplite;
         }
 
         public void UpdateConditions()
@@ -194,7 +194,7 @@ namespace Assets.Script.Battle
 
             }
 
-            m_ConditionComplite = false;
+            ConditionComplite = false;
             // Mission targets come from the current day length. Example: StepsCount 100 means
             // collect 800 bottles, serve 8 guests (100/12 rounded down), and a money plan of 400
             // plus 100 for every 5 days.
@@ -3166,7 +3166,7 @@ namespace Assets.Script.Battle
             // rest of the collection, so nothing is added to any stock.
             if (_Gems.m_Gems[0].GemName == "Condition2" && _Count >= 3)
             {
-                m_ConditionComplite = true;
+                ConditionComplite = true;
                 return;
             }
             m_CollectBottles -= _Count;
