@@ -51,7 +51,7 @@ namespace Assets.Script.Battle
         private Gem m_CurrGem;
         private int m_CurrVal;
 
-        private string m_GemNameE;
+        private string m_EventGemName;
 
         private List<Cell> m_RandomPoints = new List<Cell>();
 
@@ -627,8 +627,8 @@ namespace Assets.Script.Battle
                     SendFx(Score.transform.position, false);
                     break;
                 case BadEvents.BE_DROP_COLOR:
-                    m_GemNameE = m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem.GemName;
-                    switch (m_GemNameE)
+                    m_EventGemName = m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem.GemName;
+                    switch (m_EventGemName)
                     {
                         case "Vine":
                             SendFx(Red.transform.position, false);
@@ -749,7 +749,7 @@ namespace Assets.Script.Battle
                     UpdateScore();
                     break;
                 case BadEvents.BE_DROP_COLOR:
-                    switch (m_GemNameE)
+                    switch (m_EventGemName)
                     {
                         case "Vine":
                             m_Red = 0;
@@ -769,7 +769,7 @@ namespace Assets.Script.Battle
                     {
                         for (int j = 0; j < m_Field.Collums(); j++)
                         {
-                            if (m_Field.GetCell(i, j).CellGem.GemName == m_GemNameE)
+                            if (m_Field.GetCell(i, j).CellGem.GemName == m_EventGemName)
                                 m_Field.Destroy(i, j);
                         }
                     }
@@ -985,7 +985,7 @@ namespace Assets.Script.Battle
                     break;
                 case GoodEvents.GE_ADD_COLOR:
                     
-                    m_GemNameE = m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem.GemName;
+                    m_EventGemName = m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem.GemName;
                     m_AddColorId = UnityEngine.Random.Range(0, 4);
                     switch (m_AddColorId)
                     {
