@@ -823,24 +823,24 @@ namespace Assets.Script.Battle
                     // The diagonals through (r, c) hold the cells where i + j = r + c and i - j =
                     // r - c. Cells outside the field are skipped by the bounds check in ChangeGem
                     // and ChangeCover.
-                    int _I2 = (_i + _j);
-                    int _J = (_i - _j);
+                    int _DiagSum = (_i + _j);
+                    int _DiagDiff = (_i - _j);
                     for (int i = 0; i < m_Field.Rows(); i++)
                     {
-                        ChangeGem(i,_I2 - i, _Gem);
-                        ChangeGem(i, -(_J - i), _Gem);
+                        ChangeGem(i,_DiagSum - i, _Gem);
+                        ChangeGem(i, -(_DiagDiff - i), _Gem);
                     }
                     break;
                 case BadEvents.BE_ICE_X:
                     TutorialMenu.ShowTutorial("Tutorial15");
                     _i = m_RandomRow;
                     _j = m_RandomColumn;
-                     _I2 = (_i + _j);
-                     _J = (_i - _j);
+                     _DiagSum = (_i + _j);
+                     _DiagDiff = (_i - _j);
                     for (int i = 0; i < m_Field.Rows(); i++)
                     {
-                        ChangeCover(i, _I2 - i, Ice);
-                        ChangeCover(i, -(_J - i), Ice);
+                        ChangeCover(i, _DiagSum - i, Ice);
+                        ChangeCover(i, -(_DiagDiff - i), Ice);
                     }
                     break;
                 case BadEvents.BE_GEM_CROSS:
@@ -1189,12 +1189,12 @@ namespace Assets.Script.Battle
                     }
                     break;
                 case GoodEvents.GE_DESTROY_X:
-                    int _I2 = (m_RandomRow + m_RandomColumn);
-                    int _J = (m_RandomRow - m_RandomColumn);
+                    int _DiagSum = (m_RandomRow + m_RandomColumn);
+                    int _DiagDiff = (m_RandomRow - m_RandomColumn);
                     for (int i = 0; i < m_Field.Rows(); i++)
                     {
-                        DestroyAndAdd(i, _I2 - i);
-                        DestroyAndAdd(i, -(_J - i));
+                        DestroyAndAdd(i, _DiagSum - i);
+                        DestroyAndAdd(i, -(_DiagDiff - i));
                     }
                     break;
                 case GoodEvents.GE_DESTROY_CROSS:
@@ -1313,9 +1313,9 @@ namespace Assets.Script.Battle
                 {
                     Vector3 _To;
 
-                    Gem _FromTo = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count)].m_Cell : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
-                    int i = Mathf.Clamp(_FromTo.i, 1, m_Field.Rows() - 2);
-                    int j = Mathf.Clamp(_FromTo.j, 1, m_Field.Collums() - 2);
+                    Gem _Target = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count)].m_Cell : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
+                    int i = Mathf.Clamp(_Target.i, 1, m_Field.Rows() - 2);
+                    int j = Mathf.Clamp(_Target.j, 1, m_Field.Collums() - 2);
                     _To = m_Field.GetCell(i, j).CellBase.transform.position;
                     _To.z = m_FogBase.z;
                     Fog.TimeOut = 10;
@@ -1568,7 +1568,7 @@ namespace Assets.Script.Battle
             m_TotalForDay = 0;
             // Rent grows in steps of ten days with a floor of one step: days 1 to 19 pay 100, days
             // 20 to 29 pay 200, and so on.
-            int specialCost = -100 * Mathf.Max(1, m_Day / 10);
+            int rent = -100 * Mathf.Max(1, m_Day / 10);
             m_NeedShowResult = true;
 
             int _leftVolumesBonus = (int)((m_Green + m_Yellow + m_Red + m_Pink) * 1.75f);
@@ -1576,19 +1576,19 @@ namespace Assets.Script.Battle
             Line1.text = Localisation.Local("Earning:") + m_DayScore.ToString("+ #;- #;0;") + "$";
             Line2.text = Localisation.Local("Bonus:") + _leftVolumesBonus.ToString("+ #;- #;0;") + "$";
             Line3.text = Localisation.Local("Event:") + m_EventVal.ToString("+ #;- #;0;") + "$";
-            Line4.text = Localisation.Local("Pay rent:") + specialCost.ToString("+ #;- #;0;") + "$";
-            // With no ice blocks configured, _AllIce is forced to 1 so the ice-break bonus of 100
+            Line4.text = Localisation.Local("Pay rent:") + rent.ToString("+ #;- #;0;") + "$";
+            // With no ice blocks configured, _IceLeft is forced to 1 so the ice-break bonus of 100
             // is never paid; otherwise the bonus needs every locked cover broken.
-            int _AllIce = (m_Field.BlockCount <= 0) ? 1 : m_Field.LockedCoversCount();
+            int _IceLeft = (m_Field.BlockCount <= 0) ? 1 : m_Field.LockedCoversCount();
             if (m_Field.BlockCount > 0)
             {
-                Line5.text = Localisation.Local("Ice break:") + ((_AllIce <= 0) ? "+ 100" : "0$");
+                Line5.text = Localisation.Local("Ice break:") + ((_IceLeft <= 0) ? "+ 100" : "0$");
             }
             else
             {
                 Line5.text = string.Empty;
             }
-            m_TotalForDay = m_DayScore + _leftVolumesBonus + m_EventVal + specialCost + ((_AllIce <= 0) ? 100 : 0);
+            m_TotalForDay = m_DayScore + _leftVolumesBonus + m_EventVal + rent + ((_IceLeft <= 0) ? 100 : 0);
             Total.text = Localisation.Local("Total:") + m_TotalForDay.ToString("+ #;- #;0;") + "$";
         }
 
@@ -1661,11 +1661,11 @@ namespace Assets.Script.Battle
             GameOverScreen.gameObject.SetActive(false);
             for (int i = 0; i < UpgradeStartPoint.Items.Count; i++)
             {
-                UpgradeItem _tmp = UpgradeStartPoint.Items[i] as UpgradeItem;
-                if (_tmp != null)
+                UpgradeItem _Item = UpgradeStartPoint.Items[i] as UpgradeItem;
+                if (_Item != null)
                 {
-                    Upgrades.Add(_tmp);
-                    _tmp.SetHandler(this);
+                    Upgrades.Add(_Item);
+                    _Item.SetHandler(this);
                 }
             }
         }
@@ -2676,20 +2676,20 @@ namespace Assets.Script.Battle
             _Pos.y = _Pos.y + m_StepPosition.y * Time.deltaTime * 3.5f;
             // Arrival on each axis is found when the sign toward the target flips; the position
             // then snaps to the target on that axis.
-            int _X = m_CameraDest.transform.localPosition.x >= _Pos.x ? 1 : -1;
-            int _Y = m_CameraDest.transform.localPosition.y >= _Pos.y ? 1 : -1;
-            bool X = false, Y = false;
-            if (_X != m_CameraSideX)
+            int _SideX = m_CameraDest.transform.localPosition.x >= _Pos.x ? 1 : -1;
+            int _SideY = m_CameraDest.transform.localPosition.y >= _Pos.y ? 1 : -1;
+            bool _ArrivedX = false, _ArrivedY = false;
+            if (_SideX != m_CameraSideX)
             {
                 _Pos.x = m_CameraDest.transform.localPosition.x;
-                X = true;
+                _ArrivedX = true;
             }
-            if (_Y != m_CameraSideY)
+            if (_SideY != m_CameraSideY)
             {
                 _Pos.y = m_CameraDest.transform.localPosition.y;
-                Y = true;
+                _ArrivedY = true;
             }
-            m_NeedUpdateCamera = !X || !Y;
+            m_NeedUpdateCamera = !_ArrivedX || !_ArrivedY;
             MainCamera.transform.localPosition = _Pos;
         }
 
@@ -2921,15 +2921,15 @@ namespace Assets.Script.Battle
 
         private void UpdateBezieObjects()
         {
-            foreach (BezierMove _To in m_SpecialBezie)
+            foreach (BezierMove _Move in m_SpecialBezie)
             {
-                if (_To.Busy())
+                if (_Move.Busy())
                 {
-                    _To.renderer.enabled = true;
+                    _Move.renderer.enabled = true;
                 }
                 else
                 {
-                    _To.renderer.enabled = false;
+                    _Move.renderer.enabled = false;
                 }
             }
             if (FlowObj.Busy())
