@@ -43,7 +43,7 @@ namespace Assets.Script.Battle
         private SpecialRandom m_ConditionsRandom;
 
         private List<BezierMove> m_GoodBadFXs;
-        private BezierMove m_Busy;
+        private BezierMove m_LastSentFx;
 
         private int m_RandomRow;
         private int m_RandomColumn;
@@ -550,16 +550,16 @@ namespace Assets.Script.Battle
             _From.z = 11;
             _To.z = 11;
             part.Move(_From, _To,1.0f);
-            m_Busy = part;
+            m_LastSentFx = part;
         }
         #endregion
         private void UpdateEvents()
         {
             if (m_StartBadEvent)
             {
-                // Events wait until the last effect sent by SendFx has arrived; m_Busy holds only
-                // the last one sent.
-                if (m_Busy == null || !m_Busy.Busy())
+                // Events wait until the last effect sent by SendFx has arrived; m_LastSentFx holds
+                // only the last one sent.
+                if (m_LastSentFx == null || !m_LastSentFx.Busy())
                 {
                     ApplyBadEvent();
                     m_StartBadEvent = false;
@@ -568,7 +568,7 @@ namespace Assets.Script.Battle
             }
             if (m_StartGoodEvent)
             {
-                if (m_Busy == null || !m_Busy.Busy())
+                if (m_LastSentFx == null || !m_LastSentFx.Busy())
                 {
                     ApplyGoodEvent();
                     m_StartGoodEvent = false;
@@ -745,7 +745,7 @@ namespace Assets.Script.Battle
                     break;
                 case BadEvents.BE_DEDUCT_SCORE:
                     m_DayScore -= 100;
-                    FlowTextAt(m_Busy.transform.position, "-100$", Color.red);
+                    FlowTextAt(m_LastSentFx.transform.position, "-100$", Color.red);
                     UpdateScore();
                     break;
                 case BadEvents.BE_DROP_COLOR:
@@ -773,7 +773,7 @@ namespace Assets.Script.Battle
                                 m_Field.Destroy(i, j);
                         }
                     }
-                    FlowTextAt(m_Busy.transform.position, "0", Color.red);
+                    FlowTextAt(m_LastSentFx.transform.position, "0", Color.red);
                     break;
 
                 case BadEvents.BE_ICE_LINE:
@@ -1123,7 +1123,7 @@ namespace Assets.Script.Battle
                 case GoodEvents.GE_ADD_SCORE:
                     m_DayScore += 100;
                     UpdateScore();
-                    FlowTextAt(m_Busy.transform.position, "+100$", Color.green);
+                    FlowTextAt(m_LastSentFx.transform.position, "+100$", Color.green);
                     break;
                 case GoodEvents.GE_ADD_COLOR:
                     
@@ -1142,12 +1142,12 @@ namespace Assets.Script.Battle
                             m_Pink = MaxCount;
                             break;
                     }
-                    FlowTextAt(m_Busy.transform.position, MaxCount.ToString(), Color.green);
+                    FlowTextAt(m_LastSentFx.transform.position, MaxCount.ToString(), Color.green);
                     UpdateScore();
                     break;
                 case GoodEvents.GE_ADD_SEPS:
                     GameTime.Size += (float)_Val / StepsCount;
-                    FlowTextAt(m_Busy.transform.position, "+" + _Val.ToString(), Color.green);
+                    FlowTextAt(m_LastSentFx.transform.position, "+" + _Val.ToString(), Color.green);
                     break;
                 case GoodEvents.GE_ICE_DROP:
                     foreach (Cell c in m_RandomPoints)
