@@ -20,7 +20,7 @@ namespace Assets.Script.Tools
 		
 		public void InstantSwitch(bool _OnOff)
 		{
-			m_Val = _OnOff ? (_OnOff ? 1 : 0) : (_OnOff ? 1 : 0);
+			m_Val = _OnOff ? 1 : 0;
 			m_Color = m_Gradient.Evaluate(m_Val);
 			ApplyColor();
 		}
@@ -28,9 +28,7 @@ namespace Assets.Script.Tools
 		public void Swich(bool _OnOff, float _Speed)
 		{
 			m_Location = transform.localPosition;
-			// Resolves to 1 when switching on and -1 when off; the nested ternaries add no other
-			// outcome.
-			m_State = _OnOff ? (_OnOff ? 1 : 0) : (_OnOff ? 1 : -1);
+			m_State = _OnOff ? 1 : -1;
 			// A fade always starts from the far end: on starts at 0, off starts at 1.
 			m_Val = _OnOff ? 0 : 1;
 			m_Speed = _Speed;

@@ -23,7 +23,7 @@ namespace Assets.Script.Tools
             
         public void InstantSwitch(bool _OnOff)
         {
-            m_Volume = _OnOff ? (_OnOff ? 1 : 0) : (_OnOff ? 1 : 0);
+            m_Volume = _OnOff ? 1 : 0;
             ApplyVolume();
         }
             
@@ -34,8 +34,7 @@ namespace Assets.Script.Tools
         public void Swich(bool _OnOff, float _Speed)
         {
             CheckSrc();
-            // Resolves to 1 for on and -1 for off.
-            m_State = _OnOff ? (_OnOff ? 1 : 0) : (_OnOff ? 1 : -1);
+            m_State = _OnOff ? 1 : -1;
             m_Speed = _Speed;
             m_Volume = m_AudioSrc.volume;
         }
