@@ -162,7 +162,7 @@ public class BoardTests
         UnityEngine.Transform arrow = host.Scene.Field.Arrow;
         Assert.True(arrow.localScale.x > 0.4f);
         Assert.Contains(host.GemAt(0, 0).Field.m_PossibleMoves, m =>
-            ((m.m_Cell.transform.position + host.GemAt(m.m_ToI, m.m_ToJ).transform.position) / 2 - arrow.position + new UnityEngine.Vector3(0, 0, 9)).magnitude < 0.01f);
+            ((m.m_Gem.transform.position + host.GemAt(m.m_ToI, m.m_ToJ).transform.position) / 2 - arrow.position + new UnityEngine.Vector3(0, 0, 9)).magnitude < 0.01f);
     }
 
     [Fact]

@@ -43,7 +43,7 @@ public static class Play
     public static void Move(Host _Host)
     {
         Elemental_Warlords.Battle.Battle.PossibleMove m = _Host.GemAt(0, 0).Field.m_PossibleMoves[0];
-        _Host.ClickGem(m.m_Cell.i, m.m_Cell.j);
+        _Host.ClickGem(m.m_Gem.i, m.m_Gem.j);
         _Host.ClickGem(m.m_ToI, m.m_ToJ);
         _Host.Settle();
     }

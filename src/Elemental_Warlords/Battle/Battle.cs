@@ -35,7 +35,7 @@ namespace Elemental_Warlords.Battle
         int m_Combo;
         public struct PossibleMove
         {
-            public Gem m_Cell;    //элемент который можно подвинуть
+            public Gem m_Gem;     //элемент который можно подвинуть
             public MachResult m_Count;         //количество совпадений
             public int m_Coeff;                //сила совпадения
             public int m_ToI, m_ToJ;           //Куда надо подвинуть 
@@ -534,7 +534,7 @@ namespace Elemental_Warlords.Battle
                 // left behind. The range is 0 to 4, for example 2 when one gem completes both a
                 // row and a column.
                 lvPm.m_Coeff = (res.InColumn > 0? 1:0) + (res.InRow > 0? 1:0);
-                lvPm.m_Cell = selected;
+                lvPm.m_Gem = selected;
                 lvPm.m_ToI = _I + _OffsetI;                                                     //элемнт сдвигаем 
                 lvPm.m_ToJ = _J + _OffsetJ;                                                     //для того чтобы совпасть с элементом на позиции
                 res = CanMach(cand, _I, _J);                                                    //может ли совпасть элемент на поел со нашим             
@@ -869,7 +869,7 @@ namespace Elemental_Warlords.Battle
             Vector3 rotator = new Vector3(0, 0, 1);
             int rnd = Random.Range(0, m_PossibleMoves.Count);
             int gi = m_PossibleMoves[rnd].m_ToI, gj = m_PossibleMoves[rnd].m_ToJ;
-            Vector3 lvHorizLast = m_Field[gi, gj].CellGem.transform.position, lvVertLast = m_PossibleMoves[rnd].m_Cell.transform.position, lvtemp;
+            Vector3 lvHorizLast = m_Field[gi, gj].CellGem.transform.position, lvVertLast = m_PossibleMoves[rnd].m_Gem.transform.position, lvtemp;
 
             // A rotation left over from a vertical hint is undone before the next hint is placed.
             if (m_NeedRotateArrow) 
@@ -1565,16 +1565,16 @@ namespace Elemental_Warlords.Battle
                     {
                         best = pm;
                     }
-                    else if (pm.m_Count == best.m_Count && best.m_Cell.GemName == "Scull")
+                    else if (pm.m_Count == best.m_Count && best.m_Gem.GemName == "Scull")
                     {
                         best = pm;
                     }
-                    else if (pm.m_Count == best.m_Count && pm.m_Coeff > best.m_Coeff && best.m_Cell.GemName != "Scull")
+                    else if (pm.m_Count == best.m_Count && pm.m_Coeff > best.m_Coeff && best.m_Gem.GemName != "Scull")
                     {
                         best = pm;
                     }
                 }
-                m_ChangePlayer = Change(best.m_Cell, best.m_ToI, best.m_ToJ) && best.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
+                m_ChangePlayer = Change(best.m_Gem, best.m_ToI, best.m_ToJ) && best.m_Count.Max() < 4;             //то не меняем ход - таким образом даем ему бонус.
 	        } 
 	        else 
 	        {

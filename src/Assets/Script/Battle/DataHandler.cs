@@ -1313,7 +1313,7 @@ namespace Assets.Script.Battle
                 {
                     Vector3 _To;
 
-                    Gem _Target = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count)].m_Cell : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
+                    Gem _Target = m_Field.m_PossibleMoves.Count > 0 ? m_Field.m_PossibleMoves[UnityEngine.Random.Range(0, m_Field.m_PossibleMoves.Count)].m_Gem : m_Field.GetCell(UnityEngine.Random.Range(0, m_Field.Rows()), UnityEngine.Random.Range(0, m_Field.Collums())).CellGem;
                     int i = Mathf.Clamp(_Target.i, 1, m_Field.Rows() - 2);
                     int j = Mathf.Clamp(_Target.j, 1, m_Field.Collums() - 2);
                     _To = m_Field.GetCell(i, j).CellBase.transform.position;
